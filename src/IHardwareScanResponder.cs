@@ -1,14 +1,9 @@
-using Evritra.HardwareScanPlugin.Common;
-using Evritra.HardwareScanPlugin.EvritraHardwareScanService;
 using Evritra.HardwareScanPlugin.LSCWrapper;
 using Evritra.HardwareScanPlugin.Modules;
-using Evritra.HardwareScanPlugin.RegistryAccess;
 using Evritra.HardwareScanPlugin.Resources;
 using Evritra.Modern.Contracts.HardwareScan;
 using Evritra.Modern.ImController.ImClient;
 using Evritra.Modern.ImController.ImClient.Models;
-using Evritra.Modern.Utilities.Exceptions;
-using Evritra.Modern.Utilities.Logging;
 using Evritra.Modern.Utilities.Services.Logging;
 using Microsoft.Win32;
 using Newtonsoft.Json;

@@ -69,7 +69,7 @@ namespace Evritra.HardwareScanPlugin
 
                 // One shared instance serves every modern command, so all of them see the same
                 // scan state.
-                var modernModule = BaseContract.Instance;
+                IHardwareScanResponder modernModule = BaseContract.Instance;
 
                 _commandMapper.RegisterRequestCommandHandler(modernModule.ContractName, ContractConstants.Get.CommandNameGetStatus, modernModule.GetStatus);
                 _commandMapper.RegisterRequestCommandHandler(modernModule.ContractName, ContractConstants.Get.CommandNameGetPreScanInformation, modernModule.GetPreScanInformation);

@@ -1,12 +1,9 @@
-using Evritra.HardwareScanPlugin.Common;
 using Evritra.HardwareScanPlugin.Extensions;
 using Evritra.HardwareScanPlugin.LSCWrapper.CLILogParser.Log;
-using Evritra.HardwareScanPlugin.LSCWrapper.Xml;
 using Evritra.HardwareScanPlugin.Modules.Util;
 using Evritra.HardwareScanPlugin.Resources;
 using Evritra.HardwareScanPlugin.SimpleProcess;
 using Evritra.Modern.Contracts.HardwareScan;
-using Evritra.Modern.Utilities.Processes;
 using Evritra.Modern.Utilities.Services.Logging;
 using System;
 using System.Collections.Generic;

@@ -773,8 +773,8 @@ namespace Evritra.HardwareScanPlugin.Modules
                 // The suite tracker and the test tracker are both fed the same parsed line. The
                 // suite gives module name, progress and result code, and the test tracker gives
                 // the current test and its state.
-                runningDiagnosticSuite.update(CLIParser.ParseLine(line));
-                runningDiag.update(CLIParser.ParseLine(line));
+                runningDiagnosticSuite.update(CLIParser.ParseLine<string>(line));
+                runningDiag.update(CLIParser.ParseLine<string>(line));
                 doScanResponse.finalResultCode = runningDiagnosticSuite.FinalResultCode;
 
                 // Without a responder, lines are ignored until a test starts reporting.

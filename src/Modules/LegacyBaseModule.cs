@@ -12,7 +12,6 @@ namespace Evritra.HardwareScanPlugin.Modules
     using System.Timers;
     using System.Windows.Forms;
 
-    using Evritra.HardwareScanPlugin.Interfaces;
     using Evritra.HardwareScanPlugin.LSCWrapper;
     using Evritra.HardwareScanPlugin.LSCWrapper.Legacy;
     using Evritra.HardwareScanPlugin.Modules.Util;

@@ -4,9 +4,9 @@ using Evritra.Modern.Utilities.Services.Logging;
 
 namespace Evritra.HardwareScanPlugin.Utils
 {
-    public class StringUtils
+    public static class StringUtils
     {
-        public static string TrimLineBreak(string text)
+        public static string TrimLineBreak(this string text)
         {
             if (text == null)
                 return text;
