@@ -14,15 +14,13 @@ namespace Evritra.HardwareScanPlugin.Tests
             var response = host.Request(Host.Modern, ContractConstants.Get.CommandNameGetContractVersion);
 
             Assert.Equal(ContractConstants.Get.DataTypePluginInfo, response.ContractResponse.Response.DataType);
-            Assert.Equal(PluginInfoUtils.GetPluginVersion(), host.Data<PluginInfo>(response).PluginVersion);
+            Assert.Equal(PluginInfoUtils.GetPluginVersion(), host.Request<PluginInfo>(Host.Modern, ContractConstants.Get.CommandNameGetContractVersion).PluginVersion);
         }
 
         [Fact]
         public void StatusSaysNoScanIsInProgress()
         {
-            var response = host.Request(Host.Modern, ContractConstants.Get.CommandNameGetStatus);
-
-            Assert.False(host.Data<HardwareScanStatusResponse>(response).IsScanInProgress);
+            Assert.False(host.Request<HardwareScanStatusResponse>(Host.Modern, ContractConstants.Get.CommandNameGetStatus).IsScanInProgress);
         }
     }
 }

@@ -26,6 +26,8 @@ namespace ExampleHost
             Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Evritra\ImController").Dispose();
 
             var plugin = new PluginEntry();
+            // The plug-in moves the working directory while it runs the CLI.
+            var startDirectory = Directory.GetCurrentDirectory();
             var requests = new List<Task>();
             string line;
             while ((line = Console.ReadLine()) != null)
@@ -42,7 +44,7 @@ namespace ExampleHost
                     var request = new ContractRequest
                     {
                         ContractName = words[0],
-                        Command = new ContractCommandRequest { Name = words[1], Parameter = words.Length == 3 ? File.ReadAllText(words[2]) : "" }
+                        Command = new ContractCommandRequest { Name = words[1], Parameter = words.Length == 3 ? File.ReadAllText(Path.Combine(startDirectory, words[2])) : "" }
                     };
                     requests.Add(Task.Run(() => Print(requestLine, "final response",
                         plugin.HandleAppRequest(Serializer.Serialize(request), interim => Print(requestLine, "interim response", interim), new ManualResetEvent(false)))));

@@ -611,8 +611,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
         /// <summary>
         /// Any diagnostics run already in progress is killed. Reads are asynchronous so that a full
         /// stderr pipe cannot block a stdout read, and each wait is capped at 10 s. The working
-        /// directory is set to LSCDiags for the child, but it is restored only on the exception
-        /// path.
+        /// directory is set to LSCDiags for the child and restored afterwards.
         /// </summary>
         private Tuple<int, string> RunSync(Process process, bool validateEvritraSignature = true)
         {
@@ -667,7 +666,9 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                 }
                 // ExitCode throws if the process has not exited within the 10 s, which leads to
                 // the catch, Stop, and a result of 1.
-                return Tuple.Create(process.ExitCode, output.ToString());
+                var result = Tuple.Create(process.ExitCode, output.ToString());
+                Directory.SetCurrentDirectory(currentDir);
+                return result;
             }
             catch (Exception e)
             {
@@ -725,6 +726,9 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                 }
                 else
                 {
+                    // The end of the output can come just before the exit is seen, and ExitCode
+                    // throws until it is.
+                    process.WaitForExit();
                     exitCode = process.ExitCode;
                 }
 

@@ -3,8 +3,8 @@ using System;
 namespace Evritra.HardwareScanPlugin.LSCWrapper
 {
     /// <summary>
-    /// Follows the module suite the CLI is running: MODULE names it, STATE:::BeginDiagSuite and
-    /// STATE:::EndDiagSuite mark its start and end, SUITE_PROGRESS, ANY_FAILED_TEST and RESULT_CODE
+    /// Follows the module suite the CLI is running: STATE:::BeginDiagSuite and STATE:::EndDiagSuite
+    /// mark its start and end, MODULE names it, SUITE_PROGRESS, ANY_FAILED_TEST and RESULT_CODE
     /// describe it, and FINAL_RESULT_CODE closes the whole run.
     /// </summary>
     public class DiagnosticSuite
@@ -29,14 +29,15 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
             {
                 case "MODULE":
                     Name = kvLine.Item2;
-                    State = RunningState.Null;
-                    Progress = 0;
-                    ResultCode = string.Empty;
-                    AnyFailedTest = null;
                     break;
                 case "STATE":
                     if (kvLine.Item2 == "BeginDiagSuite")
+                    {
                         State = RunningState.Started;
+                        Progress = 0;
+                        ResultCode = string.Empty;
+                        AnyFailedTest = null;
+                    }
                     else if (kvLine.Item2 == "EndDiagSuite")
                         State = RunningState.Ended;
                     break;

@@ -5,7 +5,8 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
     /// <summary>
     /// Follows the test the CLI is running from the key and value pairs of its output:
     /// TEST_ID starts a test, STATE:::CallingCLIInterface and STATE:::FinishExecutionBlock mark its
-    /// start and end, PROGRESS gives its percentage and RESULT its outcome.
+    /// start and end, PROGRESS gives its percentage and RESULT its outcome. A suite's start
+    /// (STATE:::BeginDiagSuite) is calling the CLI interface too, until its first test reports.
     /// </summary>
     public class RunningDiagnostic
     {
@@ -33,7 +34,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                     ResultString = string.Empty;
                     break;
                 case "STATE":
-                    if (kvLine.Item2 == "CallingCLIInterface")
+                    if (kvLine.Item2 == "CallingCLIInterface" || kvLine.Item2 == "BeginDiagSuite")
                         State = RunningState.CallingCLIInterface;
                     else if (kvLine.Item2 == "FinishExecutionBlock")
                         State = RunningState.Ended;

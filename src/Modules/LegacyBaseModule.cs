@@ -280,6 +280,8 @@ namespace Evritra.HardwareScanPlugin.Modules
 
             const int loops = 1;
             _messagesPerContractRequestSent = 0;
+            _testsExecuted = 0;
+            _totalTestsExecuted = 0;
             // With a single loop, the expected count is just the number of requested tests. This
             // is the denominator for scan progress.
             _testCount = loops * scanRequest.Tests.Count;

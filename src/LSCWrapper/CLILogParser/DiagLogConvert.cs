@@ -252,9 +252,8 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.CLILogParser
             gr.Id = "0";
             gr.ModuleName = module.Token.ToLower();
             gr.ResultCode = module.ResultCode;
-            // Matches a test status exactly equal to "fail". Test statuses are lower-cased, so
-            // "failed" or "failure" do not count.
-            gr.ResultDescription = module.Tests.Select(infoTest => infoTest.Status).Contains("fail") ?
+            // Test statuses are lower-cased, so a failed test reads "failed" or "failure".
+            gr.ResultDescription = module.Tests.Any(infoTest => infoTest.Status.StartsWith("fail")) ?
                 "GROUP_RESULT_FAIL" : "GROUP_RESULT_SUCCESS";
             gr.TestResults = MakeTestResultList(module);
 

@@ -272,7 +272,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.CLILogParser
                 Id = "0",
                 ModuleName = module.Token.ToLower(),
                 ResultCode = module.ResultCode,
-                ResultDescription = module.Tests.Select(infoTest => infoTest.Status).Contains("fail") ? "GROUP_RESULT_FAIL" : "GROUP_RESULT_SUCCESS",
+                ResultDescription = module.Tests.Any(infoTest => infoTest.Status.StartsWith("fail")) ? "GROUP_RESULT_FAIL" : "GROUP_RESULT_SUCCESS",
                 TestResults = MakeTestResultList(module)
             };
             return groupResult;

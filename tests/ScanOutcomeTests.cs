@@ -1,0 +1,62 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Evritra.Modern.Contracts.HardwareScan;
+using Evritra.Modern.CoreTypes.Utilities;
+using Xunit;
+
+namespace Evritra.HardwareScanPlugin.Tests
+{
+    public class ScanOutcomeTests
+    {
+        private readonly Host host = new Host();
+
+        [Fact]
+        public void AFailingTestShowsInTheScanThePreviousResultsAndTheScanLog()
+        {
+            using (Host.Machine(machine => Host.Test(machine, "CPU_AES_TEST").SetAttributeValue("result", "failed")))
+            {
+                var scan = host.Request<DoScanResponse>(Host.Modern, ContractConstants.Get.CommandNameDoScan, Host.ScanOf(host.Items(TestType.Basic)));
+                var cpu = scan.Responses.SelectMany(r => r.GroupResults).Single(g => g.ModuleName == "cpu");
+                Assert.Equal(TestResultType.Failed, cpu.TestResults.Single().Result);
+                Assert.Equal("GROUP_RESULT_FAIL", cpu.ResultDescription);
+                Assert.Equal("FINAL_RESULT_CODE_FAIL", scan.resultDescription);
+            }
+
+            var previous = host.Request<PreviousResults>(Host.Modern, ContractConstants.Get.CommandNameGetPreviousResults);
+            var previousCpu = previous.modulesResults.Single(c => c.Information.Id == "cpu").Response.GroupResults.Single();
+            Assert.Equal(TestResultType.TEST_FAIL, previousCpu.TestResults.Single().Result);
+            Assert.Equal("GROUP_RESULT_FAIL", previousCpu.ResultDescription);
+            Assert.Equal("FINAL_RESULT_CODE_FAIL", previous.scanSummary.FinalResultCodeDescription);
+            Assert.Equal(OverallResultType.RESULT_FAIL, previous.scanSummary.Result);
+
+            var log = host.Request<ScanLog>(Host.Modern, ContractConstants.Get.CommandNameGetScanLog);
+            var logCpu = log.modulesResults.Single(c => c.Information.Id == "cpu").Response.GroupResults.Single();
+            Assert.Equal(TestResultType.FAIL, logCpu.TestResults.Single().Result);
+            Assert.Equal("GROUP_RESULT_FAIL", logCpu.ResultDescription);
+            Assert.Equal(OverallResultType.FAIL, log.scanSummary.Result);
+        }
+
+        [Fact]
+        public async Task CancelScanStopsTheRunningTestAndTheRest()
+        {
+            using (Host.Machine(machine => Host.Test(machine, "CPU_STRESS_TEST").SetAttributeValue("seconds", "60")))
+            {
+                var scan = Task.Run(() => host.Request<DoScanResponse>(Host.Modern, ContractConstants.Get.CommandNameDoScan, Host.ScanOf(host.Items(TestType.Universal))));
+                while (!host.Interim.Any(r => r.ContractResponse.Response.Data.Contains("CPU_STRESS_TEST")) && !scan.IsCompleted)
+                {
+                    await Task.Delay(100);
+                }
+
+                var cancel = host.Request<CancelScanResponse>(Host.Modern, ContractConstants.Get.CommandNameCancelScan);
+
+                Assert.Equal("OK", cancel.CancelStatus);
+                Assert.Same(scan, await Task.WhenAny(scan, Task.Delay(30000)));
+                var groups = (await scan).Responses.SelectMany(r => r.GroupResults).ToList();
+                Assert.Equal(TestResultType.Cancelled, groups.SelectMany(g => g.TestResults).Single(t => t.Id.Contains("CPU_STRESS_TEST")).Result);
+                var later = groups.Where(g => g.ModuleName == "memory" || g.ModuleName == "storage").SelectMany(g => g.TestResults).ToList();
+                Assert.Equal(6, later.Count);
+                Assert.All(later, t => Assert.Equal(TestResultType.Unknown, t.Result));
+            }
+        }
+    }
+}
