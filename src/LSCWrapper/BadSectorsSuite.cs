@@ -60,7 +60,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                     BadSectors = 0;
                     FixedSectors = 0;
                     NonFixedSectors = 0;
-                    Status = TestResultType.Running;
+                    Status = TestResultType.InProgress;
                     TimeSpent = "";
                     break;
                 case "Number of sectors read":

@@ -1,7 +1,8 @@
 // Stand-in for LSCDiags/EvritraDiagnosticsCLI.exe, the hardware diagnostics program the plug-in
 // drives. It tests no device: it pretends to be the machine that machine.xml beside it describes,
-// answers the command lines the plug-in sends in the formats the plug-in parses, writes the
-// diagnostics log of each test run, holds the CLI's named mutex while it runs, stops the current
+// answers the command lines the plug-in sends in the formats the plug-in parses (resource listing,
+// module version, test runs, and the storage recovery tool), writes the diagnostics log of each
+// test run, holds the CLI's named mutex while it runs, stops the current
 // test on the line "A" on standard input or on Ctrl+C, and lingers about a second before it exits.
 using System;
 using System.Collections.Generic;
@@ -11,6 +12,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
+using Mono.Unix;
+using Mono.Unix.Native;
 
 static class Program
 {
@@ -24,7 +27,9 @@ static class Program
         using (var mutex = new Mutex(true, MutexName))
         {
             machine = XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "machine.xml"));
-            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stopRequested = true; };
+            // Ctrl+C arrives here as SIGINT, which Mono's CancelKeyPress does not see without a terminal.
+            var interrupt = new UnixSignal(Signum.SIGINT);
+            new Thread(() => { interrupt.WaitOne(); stopRequested = true; }) { IsBackground = true }.Start();
             new Thread(() =>
             {
                 string line;
@@ -42,6 +47,10 @@ static class Program
             else if (args.Contains("-R"))
             {
                 foreach (var module in modules) ListResources(module);
+            }
+            else if (args.Contains("-Trecover"))
+            {
+                Recover(args);
             }
             else if (modules.Count > 0)
             {
@@ -149,6 +158,54 @@ static class Program
         Console.WriteLine("RESULT:::" + result);
         Console.WriteLine("STATE:::FinishExecutionBlock");
         return result;
+    }
+
+    /// <summary>
+    /// The storage recovery tool: "-l" lists the drives, "-r &lt;id&gt; ... --yes" recovers them in
+    /// turn, finding the bad sectors machine.xml gives a drive and fixing as many as it says.
+    /// </summary>
+    static void Recover(string[] args)
+    {
+        if (args.Contains("-l"))
+        {
+            foreach (var device in Devices("storage"))
+            {
+                Console.WriteLine("Device Id " + (string)device.Attribute("id"));
+                Console.WriteLine("Display Name " + (string)device.Attribute("name"));
+            }
+            return;
+        }
+
+        Console.WriteLine("Evritra Solution Center - bad sector recovery");
+        Console.WriteLine("==============================================");
+        var ids = args.SkipWhile(a => a != "-r").Skip(1).TakeWhile(a => a != "--yes");
+        foreach (var device in ids.Select(id => Devices("storage").First(d => (string)d.Attribute("id") == id)))
+        {
+            var watch = Stopwatch.StartNew();
+            var sectors = (long)device.Attribute("sectors");
+            var bad = (int)device.Attribute("bad");
+            var fixedSectors = (int)device.Attribute("fixed");
+            Console.WriteLine("=> " + (string)device.Attribute("name"));
+            Console.WriteLine("Started Operation: " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+            Console.WriteLine("Scanning...");
+            var percent = 0;
+            for (; percent < 100 && !stopRequested; percent += 25)
+            {
+                Console.WriteLine(percent + " %");
+                while (watch.Elapsed.TotalSeconds < (double)device.Attribute("recoverSeconds") * (percent + 25) / 100 && !stopRequested)
+                    Thread.Sleep(20);
+            }
+            var found = bad * percent / 100;
+            var repaired = fixedSectors * percent / 100;
+            Console.WriteLine("Number of sectors read: " + sectors * percent / 100);
+            Console.WriteLine("Number of bad sectors found: " + found);
+            Console.WriteLine("Number of fixed sectors: " + repaired);
+            Console.WriteLine("Number of non fixed sectors: " + (found - repaired));
+            Console.WriteLine("Operation status: " + (stopRequested ? "Canceled" : "Completed"));
+            Console.WriteLine("Elapsed time: " + watch.Elapsed.ToString(@"hh\:mm\:ss"));
+            if (stopRequested) break;
+        }
+        Console.WriteLine("Press any key to continue");
     }
 
     /// <summary>Twelve characters, a hyphen and six, as the plug-in expects.</summary>
