@@ -27,6 +27,9 @@ namespace Evritra.HardwareScanPlugin.Tests
         public Host()
         {
             Environment.SetEnvironmentVariable("LocalAppData", Path.Combine(Directory, "LocalAppData"));
+            // Where the plug-in finds schtasks.exe, as it finds it in System32 on Windows.
+            if (!Environment.GetEnvironmentVariable("PATH").Contains(Path.Combine(Directory, "system32")))
+                Environment.SetEnvironmentVariable("PATH", Path.Combine(Directory, "system32") + ":" + Environment.GetEnvironmentVariable("PATH"));
             Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Evritra\ImController").Dispose();
             Plugin = new PluginEntry();
         }

@@ -107,7 +107,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
             }
         }
 
-        private static string kSchedulePath = @"C:\Windows\System32\config\systemprofile\AppData\Local\Evritra\ScheduleScan\";
+        private static string kSchedulePath = Modules.BaseContract.kSchedulePath;
         private static string tempXMLPath = kSchedulePath + @"ScanTask.xml";
         private static string deleteRegistryXMLPath = kSchedulePath + @"ScanTaskDelete.xml";
 

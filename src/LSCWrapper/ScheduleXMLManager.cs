@@ -14,10 +14,10 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
     public sealed class ScheduleXMLManager
     {
         /// <summary>
-        /// Output files go to the system profile's local data folder. Both generated task files
-        /// live here, next to each other.
+        /// Output files go to the plug-in's ScheduleScan folder. Both generated task files live
+        /// here, next to each other.
         /// </summary>
-        private static readonly string kSchedulePath = @"C:\Windows\System32\config\systemprofile\AppData\Local\Evritra\ScheduleScan\";
+        private static readonly string kSchedulePath = Modules.BaseContract.kSchedulePath;
         /// <summary>
         /// Templates are looked up beside the executing assembly, so they must ship in a
         /// ScheduleTemplate subfolder of the plugin directory.

@@ -46,7 +46,7 @@ namespace Evritra.HardwareScanPlugin.Modules
         private static readonly string kOldBasePath = @"C:\Windows\System32\config\systemprofile\AppData\Local\Evritra";
         private static readonly string kBasePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Evritra", "ImController", "SystemPluginData", "ZenneTo");
         private static readonly string kResultPath = Path.Combine(kBasePath, @"ScanHistory\");
-        private static readonly string kSchedulePath = Path.Combine(kBasePath, @"ScheduleScan\");
+        internal static readonly string kSchedulePath = Path.Combine(kBasePath, @"ScheduleScan\");
         private static readonly string kFinalDoScanResponsePath = Path.Combine(kBasePath, @"FinalScanResponse\");
         private static readonly string kHardwareResourcesCacheFile = Path.Combine(kBasePath, @"HardwareResourcesCache", "resources.xml");
 
@@ -177,6 +177,7 @@ namespace Evritra.HardwareScanPlugin.Modules
             // Data folders left at the old system-profile location are removed each time the
             // contract is created.
             RemoveFilesFromLocalAppDataPath();
+            Directory.CreateDirectory(kSchedulePath);
         }
 
         public async Task<BrokerResponseTask> GetStatus(ContractRequest request, Func<String, bool> intermediateResponseFunction, CancellationToken cancellationToken)
@@ -1642,10 +1643,10 @@ namespace Evritra.HardwareScanPlugin.Modules
 
                     if (doScanReqLocal != null)
                     {
-                        // This local token source hides the static field of the same name.
-                        // RunAllTests still checks the static field before each intermediate send,
-                        // and CancelScan cancels the static one.
-                        using (var _currentExecutionCTS = new CancellationTokenSource())
+                        // Like DoScan, the run gets a new execution token source, which CancelScan
+                        // cancels, and starts without a scan date.
+                        CreateCurrentCancellationTokenSource();
+                        _currentScanDate = string.Empty;
                         {
                             var cancellationToken = _currentExecutionCTS.Token;
 
