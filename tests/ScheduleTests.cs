@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
+using Evritra.HardwareScanPlugin.Modules;
 using Evritra.Modern.Contracts.HardwareScan;
 using Evritra.Modern.CoreTypes.Utilities;
 using Evritra.Modern.ImController.ImClient.Models;
@@ -16,11 +18,16 @@ namespace Evritra.HardwareScanPlugin.Tests
         private readonly Host host = new Host();
         private static readonly string Tasks = Path.Combine(Host.Directory, "system32", "Tasks", "Evritra", "ImController", "Plugins");
 
+        /// <summary>Each test starts on a machine without schedules or tasks.</summary>
         public ScheduleTests()
         {
-            foreach (var scan in NextScans())
+            foreach (var file in Directory.GetFiles(BaseContract.kSchedulePath))
             {
-                host.Request(Host.Modern, ContractConstants.Get.CommandNameDeleteScheduleScan, new ScheduleScanDelete { TaskID = scan.TaskID });
+                File.Delete(file);
+            }
+            if (Directory.Exists(Path.Combine(Host.Directory, "system32", "Tasks")))
+            {
+                Directory.Delete(Path.Combine(Host.Directory, "system32", "Tasks"), true);
             }
         }
 
@@ -39,7 +46,12 @@ namespace Evritra.HardwareScanPlugin.Tests
             };
         }
 
-        private string Register(ScheduleScanRequest request) => host.Request<ScheduleScanResponse>(Host.Modern, ContractConstants.Get.CommandNameRegisterScheduleScan, request).Status;
+        private string Register(ScheduleScanRequest request)
+        {
+            // A schedule's file is named after the second it is saved in.
+            Thread.Sleep(1000);
+            return host.Request<ScheduleScanResponse>(Host.Modern, ContractConstants.Get.CommandNameRegisterScheduleScan, request).Status;
+        }
 
         private List<ScheduleScanRequest> NextScans() => host.Request<NextScans>(Host.Modern, ContractConstants.Get.CommandNameGetNextScans).ScheduleRequests;
 
