@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Evritra.Modern.Contracts.HardwareScan;
@@ -34,6 +35,31 @@ namespace Evritra.HardwareScanPlugin.Tests
             Assert.Equal(TestResultType.FAIL, logCpu.TestResults.Single().Result);
             Assert.Equal("GROUP_RESULT_FAIL", logCpu.ResultDescription);
             Assert.Equal(OverallResultType.FAIL, log.scanSummary.Result);
+        }
+
+        [Fact]
+        public void TestsWithAnUnreadableIdOrDeviceAreNotRunAndTheOthersAre()
+        {
+            var scan = new DoScanRequest
+            {
+                Requests = new List<ScanRequest>
+                {
+                    new ScanRequest
+                    {
+                        Tests = new List<TestRequest>
+                        {
+                            new TestRequest { Id = "TEST_CPU_AES_TEST:::3.1.7:::aes:::1", GroupId = "0", ModuleName = "cpu" },
+                            new TestRequest { Id = "TEST_CPU_STRESS_TEST:::3.2", GroupId = "0", ModuleName = "cpu" },
+                            new TestRequest { Id = "TEST_CPU_STRESS_TEST:::3.2.12:::s:::1", GroupId = "0; rm", ModuleName = "cpu" }
+                        }
+                    }
+                }
+            };
+
+            var tests = host.Request<DoScanResponse>(Host.Modern, ContractConstants.Get.CommandNameDoScan, scan).Responses.Single().GroupResults.SelectMany(g => g.TestResults).ToList();
+
+            Assert.Equal(new[] { TestResultType.Passed, TestResultType.NotRun, TestResultType.NotRun }, tests.Select(t => t.Result).ToArray());
+            Assert.Equal("TEST_RESULT_NA", tests[2].Description);
         }
 
         [Fact]

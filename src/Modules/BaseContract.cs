@@ -177,6 +177,7 @@ namespace Evritra.HardwareScanPlugin.Modules
             // Data folders left at the old system-profile location are removed each time the
             // contract is created.
             RemoveFilesFromLocalAppDataPath();
+            // Schedules and their task files are kept in the ScheduleScan folder of the data folder.
             Directory.CreateDirectory(kSchedulePath);
         }
 
