@@ -51,7 +51,12 @@ namespace Evritra.HardwareScanPlugin.Tests
 
         public T Request<T>(string contract, string command, object parameter = null)
         {
-            return Serializer.Deserialize<T>(Request(contract, command, parameter).ContractResponse.Response.Data);
+            return Data<T>(Request(contract, command, parameter));
+        }
+
+        public static T Data<T>(BrokerResponseTask response)
+        {
+            return Serializer.Deserialize<T>(response.ContractResponse.Response.Data);
         }
 
         public ItemsToScanResponse Items(TestType group)

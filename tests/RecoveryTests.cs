@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Evritra.Modern.Contracts.HardwareScan;
-using Evritra.Modern.CoreTypes.Utilities;
 using Evritra.Modern.ImController.ImClient.Models;
 using Xunit;
 
@@ -13,7 +12,7 @@ namespace Evritra.HardwareScanPlugin.Tests
         private readonly Host host = new Host();
         private readonly RecoverBadSectorsRequest bothDrives = new RecoverBadSectorsRequest { Devices = new List<int> { 0, 1 } };
 
-        private List<RecoverBadSectorsResponse> Drives(BrokerResponseTask response) => Serializer.Deserialize<DoRecoverBadSectorsResponse>(response.ContractResponse.Response.Data).Devices;
+        private static List<RecoverBadSectorsResponse> Drives(BrokerResponseTask response) => Host.Data<DoRecoverBadSectorsResponse>(response).Devices;
 
         [Fact]
         public void TheStorageDrivesWithARandomSeekTestCanBeRecovered()

@@ -54,7 +54,7 @@ namespace Evritra.HardwareScanPlugin.Tests
         {
             Assert.NotEmpty(scan.Interim);
             Assert.All(scan.Interim, r => Assert.False(r.IsComplete));
-            var result = Serializer<DoScanResponse>(scan.Final);
+            var result = Host.Data<DoScanResponse>(scan.Final);
             var tests = result.Responses.SelectMany(r => r.GroupResults).SelectMany(g => g.TestResults).ToList();
             Assert.Equal(8, tests.Count);
             Assert.All(tests, t => Assert.Equal(TestResultType.Passed, t.Result));
@@ -85,7 +85,5 @@ namespace Evritra.HardwareScanPlugin.Tests
             Assert.Equal("EV14", log.scanSummary.SummaryHeader.MachineModel);
             Assert.All(log.modulesResults.SelectMany(c => c.Response.GroupResults).SelectMany(g => g.TestResults), t => Assert.Equal(TestResultType.PASS, t.Result));
         }
-
-        private T Serializer<T>(BrokerResponseTask response) => Evritra.Modern.CoreTypes.Utilities.Serializer.Deserialize<T>(response.ContractResponse.Response.Data);
     }
 }
