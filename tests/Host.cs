@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Evritra.HardwareScanPlugin;
 using Evritra.Modern.Contracts.HardwareScan;
@@ -47,6 +48,20 @@ namespace Evritra.HardwareScanPlugin.Tests
                 return true;
             }, new ManualResetEvent(false));
             return Serializer.Deserialize<BrokerResponseTask>(response);
+        }
+
+        /// <summary>Waits, a minute at most, until an interim response meets the condition.</summary>
+        public async Task Until<T>(Func<T, bool> condition)
+        {
+            for (var waited = 0; waited < 60000; waited += 100)
+            {
+                lock (Interim)
+                {
+                    if (Interim.Any(r => condition(Data<T>(r)))) return;
+                }
+                await Task.Delay(100);
+            }
+            throw new TimeoutException();
         }
 
         public T Request<T>(string contract, string command, object parameter = null)

@@ -52,10 +52,7 @@ namespace Evritra.HardwareScanPlugin.Tests
             using (Host.Machine(machine => machine.Descendants("device").First(d => (string)d.Attribute("udi") == "DISK0UDI").SetAttributeValue("recoverSeconds", "60")))
             {
                 var recovery = Task.Run(() => host.Request(Host.Modern, ContractConstants.Get.CommandNameDoRecoverBadSectors, bothDrives));
-                while (!host.Interim.Any() && !recovery.IsCompleted)
-                {
-                    await Task.Delay(100);
-                }
+                await host.Until<DoRecoverBadSectorsResponse>(progress => progress.Devices[0].Status == TestResultType.InProgress);
 
                 host.Request(Host.Modern, ContractConstants.Get.CommandNameCancelScan);
 

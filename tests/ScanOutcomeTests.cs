@@ -65,13 +65,11 @@ namespace Evritra.HardwareScanPlugin.Tests
         [Fact]
         public async Task CancelScanStopsTheRunningTestAndTheRest()
         {
-            using (Host.Machine(machine => Host.Test(machine, "CPU_STRESS_TEST").SetAttributeValue("seconds", "60")))
+            using (Host.Machine(machine => Host.Test(machine, "CPU_STRESS_TEST").SetAttributeValue("seconds", "20")))
             {
                 var scan = Task.Run(() => host.Request<DoScanResponse>(Host.Modern, ContractConstants.Get.CommandNameDoScan, Host.ScanOf(host.Items(TestType.Universal))));
-                while (!host.Interim.Any(r => r.ContractResponse.Response.Data.Contains("CPU_STRESS_TEST")) && !scan.IsCompleted)
-                {
-                    await Task.Delay(100);
-                }
+                await host.Until<DoScanResponse>(progress => progress.Responses.SelectMany(r => r.GroupResults).SelectMany(g => g.TestResults)
+                    .Any(t => t.Id.Contains("CPU_STRESS_TEST") && t.Result == TestResultType.InProgress));
 
                 var cancel = host.Request<CancelScanResponse>(Host.Modern, ContractConstants.Get.CommandNameCancelScan);
 
