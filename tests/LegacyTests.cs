@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Evritra.Modern.Contracts.HardwareScan;
@@ -37,6 +38,21 @@ namespace Evritra.HardwareScanPlugin.Tests
             Assert.All(host.Interim, r => Assert.InRange(r.PercentageComplete, 0, 100));
             var passed = scan.GroupResults.SelectMany(g => g.TestResults).Where(t => t.Result == TestResultType.Passed).Select(t => t.Id);
             Assert.Equal(request.Tests.Select(t => t.Id).OrderBy(id => id), passed.OrderBy(id => id));
+            // The scan's log is kept as JSON too, with values that hold colons whole.
+            var json = new DirectoryInfo(Path.Combine(Host.Directory, "LocalAppData", "Evritra", "HWScanPlugin")).GetFiles("log_*.json").OrderBy(f => f.LastWriteTimeUtc).Last();
+            Assert.Contains("\"Wired_Ethernet_Mac_Address_1\": \"00:11:22:33:44:55\"", File.ReadAllText(json.FullName));
+        }
+
+        [Fact]
+        public void AScanOfOnlyUnreadableTestIdsAnswersThemNotAvailable()
+        {
+            // The log's folder is there, and the CLI, given no test to run, writes no log in it.
+            Directory.CreateDirectory(Path.Combine(Host.Directory, "LocalAppData", "Evritra", "LDiag"));
+            var request = new ScanRequest { Tests = new List<TestRequest> { new TestRequest { Id = "TEST_CPU_AES_TEST:::3.1", GroupId = "0" } } };
+
+            var scan = host.Request<ScanResponse>("SystemManagement.HardwareScan.Cpu", ContractConstants.Get.CommandNameDoScan, request);
+
+            Assert.Equal(TestResultType.Notavailable, scan.GroupResults.Single().TestResults.Single().Result);
         }
 
         [Fact]

@@ -1,6 +1,9 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Evritra.HardwareScanPlugin.LSCWrapper.CLILogParser.Log;
+using Evritra.HardwareScanPlugin.Utils;
 using Evritra.Modern.Contracts.HardwareScan;
 using Evritra.Modern.CoreTypes.Utilities;
 using Xunit;
@@ -35,6 +38,20 @@ namespace Evritra.HardwareScanPlugin.Tests
             Assert.Equal(TestResultType.FAIL, logCpu.TestResults.Single().Result);
             Assert.Equal("GROUP_RESULT_FAIL", logCpu.ResultDescription);
             Assert.Equal(OverallResultType.FAIL, log.scanSummary.Result);
+        }
+
+        [Fact]
+        public void ARunThatLoggedNoModuleStillShowsItsSummary()
+        {
+            // A run that ended before its first module: the log holds its header and final result.
+            File.AppendAllText(Path.Combine(LogConstants.LOG_DIRECTORY, "ldiag.log"), string.Join("\r\n", "Begin Execution", "Start Date and Time: 20200102T030405",
+                "End Date and Time: 20200102T030406", "Final Execution", "Final Result Code: WFINAL000000-PASSED", "Time Taken:", "00:00:01", ""));
+            RegistryUtils.SetLastScanDate("20200102T030405;2020-01-02T03:04:05Z");
+
+            var previous = host.Request<PreviousResults>(Host.Modern, ContractConstants.Get.CommandNameGetPreviousResults);
+            Assert.Empty(previous.modulesResults);
+            Assert.Equal("WFINAL000000-PASSED", previous.scanSummary.FinalResultCode);
+            Assert.Equal("WFINAL000000-PASSED", host.Request<ScanLog>(Host.Modern, ContractConstants.Get.CommandNameGetScanLog).scanSummary.FinalResultCode);
         }
 
         [Fact]

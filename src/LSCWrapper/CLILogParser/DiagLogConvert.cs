@@ -87,11 +87,10 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.CLILogParser
 
         private OverallResultType ConsolidateScanResult(List<DiagLogModule> moduleList)
         {
-            // Aggregate with no seed throws on an empty module list, and Modules can also be null.
-            // The first module's status object is the accumulator and is updated in place, so that
-            // module's status changes too.
+            // A new status is the accumulator, so an empty module list gives success and no
+            // module's own status is changed.
             DiagLogStatus statusResult = moduleList.Select(module => module.Status)
-                .Aggregate(
+                .Aggregate(new DiagLogStatus(),
                     (overallStatus, moduleStatus) =>
                     {
                         overallStatus.UpdateStatusIfMoreRelevant(moduleStatus.ToString());

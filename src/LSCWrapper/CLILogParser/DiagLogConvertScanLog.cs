@@ -108,10 +108,9 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.CLILogParser
 
         private OverallResultType ConsolidateScanResult(List<DiagLogModule> moduleList)
         {
-            // Aggregate with no seed throws on an empty module list. The seed is the first
-            // module's status, which is mutated in place and returned, so it accumulates the most
-            // relevant status of all modules.
-            string moduleResult = moduleList.Select(module => module.Status).Aggregate((overallStatus, moduleStatus) =>
+            // The seed is a new status, which is updated in place and returned, so it accumulates
+            // the most relevant status of all modules, and success when there are none.
+            string moduleResult = moduleList.Select(module => module.Status).Aggregate(new DiagLogStatus(), (overallStatus, moduleStatus) =>
             {
                 overallStatus.UpdateStatusIfMoreRelevant(moduleStatus.ToString());
                 return overallStatus;

@@ -53,9 +53,9 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.Legacy
             Dictionary<string, string> entries = new Dictionary<string, string>();
             foreach (string line in logLines)
             {
-                // Only the text between the first and second colon is kept as the value. A line
-                // like "Time: 14:30:00" stores "14". Lines without a colon are dropped.
-                string[] keyvalue = line.Split(new char[] { ':' });
+                // The value is everything after the first colon, so a line like "Time: 14:30:00"
+                // stores "14:30:00". Lines without a colon are dropped.
+                string[] keyvalue = line.Split(new char[] { ':' }, 2);
                 if (keyvalue.Length > 1)
                 {
                     // When a key repeats, the first value wins. Keys have spaces replaced by
@@ -96,12 +96,12 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.Legacy
                         File.AppendAllText(temppath, log_contents);
                         File.Delete(logpath);
                     }
-                    // This runs even when no fresh log exists. Only DirectoryNotFoundException is
-                    // caught here, so any other file error propagates to the caller.
+                    // This runs even when no fresh log exists. A missing folder or file gives
+                    // false; any other file error propagates to the caller.
                     File.Move(temppath, logpath);
                 }
             }
-            catch (DirectoryNotFoundException e)
+            catch (IOException e) when (e is DirectoryNotFoundException || e is FileNotFoundException)
             {
                 Logger.Log(Logger.LogSeverity.Info, "The Log Path was not found! - Exception: " + e.Message);
                 return false;
@@ -118,7 +118,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.Legacy
                 // Full CLI log
                 fullLogLines = File.ReadAllLines(clilogpath);
             }
-            catch (DirectoryNotFoundException e)
+            catch (IOException e) when (e is DirectoryNotFoundException || e is FileNotFoundException)
             {
                 Logger.Log(Logger.LogSeverity.Info, "The Log Path was not found! - Exception: " + e.Message);
                 return false;
@@ -143,7 +143,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.Legacy
                         return false;
                     // Header lines run up to a line containing "+++". Module data then runs to the
                     // first ">>>" or "START".
-                    while (!fullLogLines[head].Contains("+++"))
+                    while (head < fullLogLines.Length && !fullLogLines[head].Contains("+++"))
                     {
                         headerLines.Add(fullLogLines[head]);
                         head += 1;
@@ -154,7 +154,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.Legacy
                 testStructure.Header = ParseEntries(headerLines);
 
                 head += 1;
-                while (!fullLogLines[head].Contains(">>>") && !fullLogLines[head].Contains("START"))
+                while (head < fullLogLines.Length && !fullLogLines[head].Contains(">>>") && !fullLogLines[head].Contains("START"))
                 {
                     dataLines.Add(fullLogLines[head]);
                     head += 1;
@@ -163,7 +163,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.Legacy
 
                 // Next is the diagnostic data
                 testStructure.ModuleResources = new List<ModuleResource>();
-                while (!fullLogLines[head].Contains("START"))
+                while (head < fullLogLines.Length && !fullLogLines[head].Contains("START"))
                 {
                     // Each module may have an arbitrary number of resource descriptions and data sets
                     if (fullLogLines[head].Contains(">>>"))
@@ -175,7 +175,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.Legacy
                         resource.ResourceName = entry[2].Trim();
                         head += 1;
                         List<string> diagLines = new List<string>();
-                        while (!fullLogLines[head].Contains("<<<"))
+                        while (head < fullLogLines.Length && !fullLogLines[head].Contains("<<<"))
                         {
                             diagLines.Add(fullLogLines[head]);
                             head += 1;
@@ -191,15 +191,18 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.Legacy
                 }   
 
                 // Final Execution Verdict gets added to header, stop reading lines until it's place is reached
-                while (!fullLogLines[head].Contains("Final Execution"))
+                while (head < fullLogLines.Length && !fullLogLines[head].Contains("Final Execution"))
                 {
                     head += 1;
                 }
+                // A block cut short, as by an aborted run, lacks the verdict lines after it.
+                if (head + 3 >= fullLogLines.Length)
+                    return false;
 
                 // Increment head, read these lines and add to header
                 head += 1;
                 // The line after "Final Execution" is one key:value pair.
-                string[] verdict = fullLogLines[head].Split(new char[] { ':' });
+                string[] verdict = fullLogLines[head].Split(new char[] { ':' }, 2);
                 testStructure.Header.Add(verdict[0].Trim().Replace(' ', '_'), verdict[1].Trim());
                 head += 1;
                 // The verdict then spans two lines. The first line loses its last character, its

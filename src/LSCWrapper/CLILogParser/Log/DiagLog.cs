@@ -216,8 +216,8 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.CLILogParser.Log
         {
             get
             {
-                // Returns null rather than an empty list when there is no content or no module
-                // section; callers that aggregate must handle this.
+                // Returns null when there is no content, and an empty list when there is no
+                // module section.
                 if (string.IsNullOrEmpty(LogContent))
                 {
                     return null;
@@ -225,7 +225,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.CLILogParser.Log
                 string moduleStr = StringUtils.Substring(LogContent, LogConstants.START_MODULE, LogConstants.FINAL_EXECUTION);
                 if (string.IsNullOrEmpty(moduleStr))
                 {
-                    return null;
+                    return new List<DiagLogModule>();
                 }
 
                 // Splitting on the module marker leaves pieces with no header, such as a leading
@@ -281,7 +281,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.CLILogParser.Log
                                        .Split(new string[] { LogConstants.BEGIN_EXECUTION }, StringSplitOptions.None)
                                        .ToList()
                                        .Where(log => log.Contains("Start Date and Time: " + lastScanDate))
-                                       .Last();
+                                       .LastOrDefault() ?? string.Empty;
                         }
                         else
                         {

@@ -39,8 +39,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.CLILogParser.Log
                         return Name;
                     case "KEYBOARD":
                     case "BLUETOOTH":
-                       // Throws NullReferenceException when the module has no INDEX property.
-                       return Properties.Find(p => p.Key == "INDEX").Value;
+                       return Properties.Find(p => p.Key == "INDEX")?.Value;
                     default:
                         return UDI;
                 }
