@@ -91,9 +91,9 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                          {
                              var kv = ParseLine<string>(line);
                              // Keys are converted to CamelCase, for example "TEST_NAME" becomes
-                             // "TestName"; entries that Diagnostic.Create returns as null are
-                             // dropped.
-                             return Diagnostic.Create(Tuple.Create(CamelCaseString(kv.Item1), kv.Item2));
+                             // "TestName"; lines without a key, and entries that Diagnostic.Create
+                             // returns as null, are dropped.
+                             return kv.Item1 == null ? null : Diagnostic.Create(Tuple.Create(CamelCaseString(kv.Item1), kv.Item2));
                          })
                      .Where(d => d != null)
                      .ToList();
@@ -302,11 +302,12 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
         /// <returns>Mapped key to the subset of the outputted string</returns>
         public static Tuple<string, string> ParseBadSectorsLine(string CLIOutputLine)
         {
-            // A colon line is split at the first ": ", and the key and the rest are both trimmed.
+            // A colon line is split at the first ": ", and the key and the rest are both trimmed;
+            // without a ": " the rest is empty.
             if (CLIOutputLine.Contains(":"))
             {
                 var split = CLIOutputLine.Split(new[] { ": " }, 2, StringSplitOptions.RemoveEmptyEntries);
-                return new Tuple<string, string>(split[0].Trim(), split[1].Trim());
+                return new Tuple<string, string>(split[0].Trim(), split.Length > 1 ? split[1].Trim() : string.Empty);
             }
 
             if (CLIOutputLine.Contains("=>"))
@@ -330,6 +331,12 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                      .Cast<Match>()
                      .Select(match => match.Value)
                      .ToList();
+
+            // A line with no number carries nothing to record, as a blank line.
+            if (matches.Count == 0)
+            {
+                return new Tuple<string, string>("Scanning", " ");
+            }
 
             string rest = "";
 

@@ -132,9 +132,10 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
             {
                 while (!_currentProcess.StandardOutput.EndOfStream)
                 {
+                    string line = _currentProcess.StandardOutput.ReadLine();
                     if (callback != null)
                     {
-                        callback(_currentProcess.StandardOutput.ReadLine());
+                        callback(line);
                     }
                 }
             }
@@ -197,7 +198,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                         }
                         return 1;
                     }
-                    return 1;
+                    return -1;
                 }
             }
             catch (Exception ex)
@@ -453,15 +454,16 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                 psiDeleteTask2.Arguments = "/delete /tn \"Evritra\\ImController\\Plugins\\ZenneTo_DeleteRegistryEntry" + slotID.ToString() + "\" /f";
                 psiDeleteTask2.CreateNoWindow = true;
                 psiDeleteTask2.UseShellExecute = false;
+                psiDeleteTask2.RedirectStandardOutput = true;
                 procDeleteTask2.StartInfo = psiDeleteTask2;
                 procDeleteTask2.Start();
                 procDeleteTask2.WaitForExit();
 
 
-                procDeleteTask2.Close();
                 var exitCode = procDeleteTask2.ExitCode;
 
                 String result = procDeleteTask2.StandardOutput.ReadLine();
+                procDeleteTask2.Close();
             }
             catch (Exception ex)
             {
@@ -663,6 +665,9 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                     process.WaitForExit(10000);
                     outputWaitHandle.WaitOne(10000);
                     errorWaitHandle.WaitOne(10000);
+                    // Output that ends later must not signal the handles once they are disposed.
+                    process.CancelOutputRead();
+                    process.CancelErrorRead();
                 }
                 // ExitCode throws if the process has not exited within the 10 s, which leads to
                 // the catch, Stop, and a result of 1.
@@ -681,9 +686,8 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
 
         /// <summary>
         /// Streams stdout lines to the callback, with control characters other than tab and
-        /// newlines removed, until the process exits, output ends, or either token is cancelled. It
-        /// returns -1 when it stopped with output left (which is then drained), otherwise the exit
-        /// code.
+        /// newlines removed, until output ends or either token is cancelled. It returns -1 when it
+        /// stopped with output left (which is then drained), otherwise the exit code.
         /// </summary>
         private int RunAsync(Process process, Func<string, bool> callback, CancellationToken cancellationToken)
         {
@@ -704,7 +708,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                 Logger.Log(Logger.LogSeverity.Debug, "Process ID: " + process.Id);
                 Logger.Log(Logger.LogSeverity.Debug, "Process args: " + process.StartInfo.Arguments);
 
-                while (!process.HasExited && !process.StandardOutput.EndOfStream && !cancellationToken.IsCancellationRequested && !_localToken.IsCancellationRequested)
+                while (!process.StandardOutput.EndOfStream && !cancellationToken.IsCancellationRequested && !_localToken.IsCancellationRequested)
                 {
                     var data = process.StandardOutput.ReadLine();
                     char[] reservedCharList = new char[] { '\t', '\n', '\r' };

@@ -65,11 +65,10 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
             Dictionary<string, string> parsedEntries = new Dictionary<string, string>();
             foreach (string line in logLines)
             {
-                string[] message_array = line.Split(':');
+                string[] message_array = line.Split(new[] { ':' }, 2);
 
-                // Only the text between the first and second colon is kept, so a value like
-                // "10:15:30" becomes "10". Repeated keys keep their first value; lines without a
-                // colon are dropped.
+                // The value is everything after the first colon, so a value like "10:15:30" stays
+                // whole. Repeated keys keep their first value; lines without a colon are dropped.
                 if ((message_array.Length > 1) && (!parsedEntries.ContainsKey(message_array[0].Trim().Replace(' ', '_'))))
                 {
                     parsedEntries.Add(message_array[0].Trim().Replace(' ', '_'), message_array[1].Trim());
@@ -112,10 +111,10 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                     File.Move(kStrLogDest, kStrLogSrc);
                 }
             }
-            catch (DirectoryNotFoundException e)
+            catch (IOException e) when (e is DirectoryNotFoundException || e is FileNotFoundException)
             {
-                // Only a missing directory is reported as false; other IO errors propagate to the
-                // caller.
+                // Only a missing directory or file is reported as false; other IO errors propagate
+                // to the caller.
                 return false;
             }
             return true;
@@ -131,7 +130,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
             {
                 log_lines = File.ReadAllLines(kStrLogSrc);
             }
-            catch(DirectoryNotFoundException e)
+            catch(IOException e) when (e is DirectoryNotFoundException || e is FileNotFoundException)
             {
                 Logger.Log(Logger.LogSeverity.Info, "The Log Path was not found!");
                 return null;
@@ -145,12 +144,11 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
             logJSONData.Modules = new List<ModuleData>();
 
             // The log must open with a "Begin Execution" line; header lines run until the first
-            // "+++" line. Any other first line yields null. An empty log throws here rather than
-            // returning null.
-            if (log_lines[log_index] == "Begin Execution")
+            // "+++" line. Any other first line, or an empty log, yields null.
+            if (log_lines.Length > 0 && log_lines[log_index] == "Begin Execution")
             {
                 log_index++;
-                while (!log_lines[log_index].Contains("+++"))
+                while (log_index < log_lines.Length && !log_lines[log_index].Contains("+++"))
                 {
                     message_list.Add(log_lines[log_index]);
                     log_index++;
@@ -165,8 +163,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
             
 
             // Each pass reads one module block; the loop ends at the "Final Execution" line or at
-            // the end of the lines. Inner loops do not check bounds, so a truncated block throws
-            // IndexOutOfRangeException.
+            // the end of the lines. A block cut short yields null.
             while ((log_index < log_lines.Length) && (!log_lines[log_index].Contains("Final Execution")))
             {
                 ModuleData module = new ModuleData();
@@ -177,7 +174,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                 module_info_list.Clear();
                 // Module info is every line before the first ">>>" resource marker or the "START"
                 // line, whichever comes first.
-                while ((!log_lines[log_index].Contains(">>>")) && (!log_lines[log_index].Contains("START")))
+                while ((log_index < log_lines.Length) && (!log_lines[log_index].Contains(">>>")) && (!log_lines[log_index].Contains("START")))
                 {
                     module_info_list.Add(log_lines[log_index]);
                     log_index++;
@@ -185,9 +182,8 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                 module.ModuleInfo = ParseEntries(module_info_list);
                 module.ModuleResources = new List<ModuleResource>();
 
-                // Lines between resources that lack ">>>" are never consumed, so any stray line
-                // before "START" leaves this loop spinning forever.
-                while(!log_lines[log_index].Contains("START"))
+                // Lines between resources that lack ">>>" are skipped.
+                while((log_index < log_lines.Length) && !log_lines[log_index].Contains("START"))
                 {
                     if(log_lines[log_index].Contains(">>>"))
                     {
@@ -198,7 +194,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                         resource.ResourceName = parts[2].Trim();
                         log_index++;
                         message_list.Clear();
-                        while(!log_lines[log_index].Contains("<<<"))
+                        while((log_index < log_lines.Length) && !log_lines[log_index].Contains("<<<"))
                         {
                             message_list.Add(log_lines[log_index]);
                             log_index++;
@@ -208,11 +204,19 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
 
                         module.ModuleResources.Add(resource);
                     }
+                    else
+                    {
+                        log_index++;
+                    }
                 }
 
-                while (!log_lines[log_index].Contains("STOP TESTS"))
+                while ((log_index < log_lines.Length) && !log_lines[log_index].Contains("STOP TESTS"))
                 {
                     log_index++;
+                }
+                if (log_index >= log_lines.Length)
+                {
+                    return null;
                 }
 
                 string[] result_array = log_lines[log_index].Split(' ');
@@ -223,6 +227,10 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                 // Skips the "STOP TESTS" line and the line after it to land on the next module's
                 // first line.
                 log_index += 2;
+            }
+            if (log_index + 3 >= log_lines.Length)
+            {
+                return null;
             }
             // Skips the "Final Execution" line so the index lands on the result line.
             log_index++;

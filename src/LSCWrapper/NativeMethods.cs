@@ -14,10 +14,9 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
         /// </summary>
         public const int CTRL_C_EVENT = 0;
         /// <summary>
-        /// Kept as a raw message number for SendMessage and must match the value the target console
-        /// expects.
+        /// The character message, as a raw message number for SendMessage.
         /// </summary>
-        public const uint WM_CHAR = 121;
+        public const uint WM_CHAR = 0x0102;
         /// <summary>
         /// Character code for the Enter key, sent as a WM_CHAR wParam.
         /// </summary>

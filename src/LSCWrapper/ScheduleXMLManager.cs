@@ -137,9 +137,10 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
             catch (Exception ex)
             {
                 // All failures, including a bad date or time format, a missing template or a
-                // missing XML node, are logged at Info level and swallowed. The caller gets no
-                // signal, and the output files may be left as unedited template copies.
+                // missing XML node, are logged at Info level and passed on, so the caller does not
+                // register the output files, which may be left as unedited template copies.
                 Logger.Log(Logger.LogSeverity.Info, "[Exception] UpdateOnceXml - Exception: " + ex.Message);
+                throw;
             }
         }
 
@@ -213,6 +214,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
             catch (Exception ex)
             { 
                 Logger.Log(Logger.LogSeverity.Info, "[Exception] UpdateDailyXml - Exception: " + ex.Message);
+                throw;
             }
         }
 
@@ -299,6 +301,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
             catch (Exception ex)
             {
                 Logger.Log(Logger.LogSeverity.Info, "[Exception] UpdateWeeklyXml - Exception: " + ex.Message);
+                throw;
             }
         }
 
@@ -377,6 +380,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
             catch (Exception ex)
             {
                 Logger.Log(Logger.LogSeverity.Info, "[Exception] UpdateMonthlyXml - Exception: " + ex.Message);
+                throw;
             }
         }
     }
