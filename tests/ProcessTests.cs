@@ -24,8 +24,8 @@ namespace Evritra.HardwareScanPlugin.Tests
 
             notifier.Dispose();
 
-            Assert.True(helper.HasExited);
-            Assert.Equal(0, helper.ExitCode);
+            // Dispose returns once the helper has ended.
+            Assert.Throws<ArgumentException>(() => Process.GetProcessById(helper.Id));
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Evritra.HardwareScanPlugin.Modules;
 using Evritra.Modern.Contracts.HardwareScan;
@@ -58,9 +59,13 @@ namespace Evritra.HardwareScanPlugin.Tests
         private static string StartOfTask(string name) => (string)XElement.Load(Path.Combine(Tasks, name)).Descendants().First(e => e.Name.LocalName == "StartBoundary");
 
         [Fact]
-        public void DailyAndOneTimeSchedulesAreRegisteredAndANearOneCollides()
+        public void SchedulesAreRegisteredUnlessTheyCollideOrTheirDateIsUnreadable()
         {
             var inAMonth = DateTime.Today.AddDays(30);
+            // One whose date cannot be read is not saved.
+            var unreadable = Schedule(ScanFrequency.Daily, DateTime.Today.AddHours(3));
+            unreadable.ScheduleDate = new[] { DateTime.Today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) };
+            Assert.NotEqual("OK", Register(unreadable));
 
             Assert.Equal("OK", Register(Schedule(ScanFrequency.Daily, DateTime.Today.AddHours(3))));
             Assert.Equal("OK", Register(Schedule(ScanFrequency.None, inAMonth.AddHours(15))));
@@ -72,6 +77,10 @@ namespace Evritra.HardwareScanPlugin.Tests
             Assert.Equal(inAMonth.AddHours(15).ToString("s"), StartOfTask("ZenneTo_RegisterTask2"));
             Assert.Equal(inAMonth.AddHours(15).AddMinutes(1).ToString("s"), StartOfTask("ZenneTo_DeleteRegistryEntry2"));
             Assert.False(File.Exists(Path.Combine(Tasks, "ZenneTo_RegisterTask3")));
+
+            // Two weekly schedules on one weekday meet from the later start on, whichever comes first.
+            Assert.Equal("OK", Register(Schedule(ScanFrequency.Weekly, DateTime.Today.AddDays(14).AddHours(20))));
+            Assert.Equal("COLLISION", Register(Schedule(ScanFrequency.Weekly, DateTime.Today.AddDays(7).AddHours(20))));
         }
 
         [Fact]
@@ -114,6 +123,20 @@ namespace Evritra.HardwareScanPlugin.Tests
             var log = host.Request<ScanLog>(Host.Modern, ContractConstants.Get.CommandNameGetScanLog);
             Assert.Equal(new[] { "TEST_CPU_AES_TEST" }, log.modulesResults.SelectMany(c => c.Response.GroupResults).SelectMany(g => g.TestResults).Select(t => t.Id));
             Assert.Equal(previous.scanSummary.FinalResultCode, log.scanSummary.FinalResultCode);
+        }
+
+        [Fact]
+        public async Task AScheduledRunThatFailsLeavesLaterScansFree()
+        {
+            var items = host.Items(TestType.Basic);
+            // A schedule file cut short, as by a power cut while it was saved.
+            File.WriteAllText(BaseContract.kSchedulePath + "scheduleScan2026-01-01_00-00-00.xml", "<ScheduleScanRequest>");
+            Record.Exception(() => host.Plugin.HandleEvent(Serializer.Serialize(new EventReaction { MonitorName = "RegistryMonitor", TriggerName = "HardwareScanPlugin.Scheduler" })));
+
+            var scan = Task.Run(() => host.Request<DoScanResponse>(Host.Modern, ContractConstants.Get.CommandNameDoScan, Host.ScanOf(new ItemsToScanResponse { CategoryInformation = items.CategoryInformation.Where(c => c.Id == "cpu").ToList() })));
+
+            Assert.Same(scan, await Task.WhenAny(scan, Task.Delay(60000)));
+            Assert.Equal(100, (await scan).percentageComplete);
         }
     }
 }

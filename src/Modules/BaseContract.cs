@@ -1367,8 +1367,11 @@ namespace Evritra.HardwareScanPlugin.Modules
                     }
                 }
                 // The scheduler task is registered before the slot file is rewritten, so the slot
-                // is only marked as taken after registration returns without throwing.
-                CLIRun.Instance.RunTaskSchedulerFromXML(scheduleScan, TaskID);
+                // is only marked as taken once registration has succeeded.
+                if (CLIRun.Instance.RunTaskSchedulerFromXML(scheduleScan, TaskID).Item1 != 0)
+                {
+                    return false;
+                }
 
                 // Slot indexes are zero-based and task IDs are one-based, so task N owns slot N-1.
                 // For example, slots [true, true, false] give TaskID 3, and slot 2 is marked here.
@@ -1398,6 +1401,7 @@ namespace Evritra.HardwareScanPlugin.Modules
             catch (Exception e)
             {
                 Logger.Log(Logger.LogSeverity.Information, "[Exception] ScheduleNewScan: " + e.Message);
+                return false;
             }
 
             return true;
@@ -1518,8 +1522,8 @@ namespace Evritra.HardwareScanPlugin.Modules
                                         string[] dateLarger1 = tmpScanReqLarger.ScheduleDate[0].Split('/');
                                         DateTime dateSchedLarger1 = new DateTime(Int32.Parse(dateLarger1[2]), Int32.Parse(dateLarger1[0]), Int32.Parse(dateLarger1[1]));
                                         // Two weekly schedules conflict on the same weekday once
-                                        // the later start date is reached.
-                                        if ((dateSchedSmaller1 >= dateSchedLarger1) && (dateSchedSmaller1.DayOfWeek == dateSchedLarger1.DayOfWeek))
+                                        // the later start date is reached, whichever that is.
+                                        if (dateSchedSmaller1.DayOfWeek == dateSchedLarger1.DayOfWeek)
                                         {
                                             return true;
                                         }
@@ -1606,161 +1610,166 @@ namespace Evritra.HardwareScanPlugin.Modules
 
                 await Task.Factory.StartNew(() =>
                 {
-                    // Results are saved unless CancelScan or GetItemsToScan clears this flag while
-                    // the run is in progress.
-                    SaveScanResult = true;
-
-                    DirectoryInfo d = new DirectoryInfo(kSchedulePath);
-                    FileInfo[] Files = d.GetFiles("scheduleScan*");
-
-                    XmlSerializer x = new XmlSerializer(typeof(ScheduleScanRequest));
-                    ScheduleScanRequest tempSched = null;
-
-                    DoScanRequest doScanReqLocal = null;
-
-                    DateTime localDate = DateTime.Now;
-                    // Both formats must match what CheckScanRequest and the stored schedule files
-                    // expect. "HH" is the 24-hour clock.
-                    string localTime = localDate.ToString("HH:mm");
-                    string localDateOnly = localDate.ToString("MM/dd/yyyy");
-
-                    string schedScanFile = "";
-
-                    // The first schedule file that matches now wins. At most one scheduled scan
-                    // runs per registry event.
-                    foreach (FileInfo file in Files)
+                    try
                     {
-                        using (StreamReader reader = new StreamReader(kSchedulePath + file.Name))
+                        // Results are saved unless CancelScan or GetItemsToScan clears this flag while
+                        // the run is in progress.
+                        SaveScanResult = true;
+
+                        DirectoryInfo d = new DirectoryInfo(kSchedulePath);
+                        FileInfo[] Files = d.GetFiles("scheduleScan*");
+
+                        XmlSerializer x = new XmlSerializer(typeof(ScheduleScanRequest));
+                        ScheduleScanRequest tempSched = null;
+
+                        DoScanRequest doScanReqLocal = null;
+
+                        DateTime localDate = DateTime.Now;
+                        // Both formats must match what CheckScanRequest and the stored schedule files
+                        // expect. "HH" is the 24-hour clock.
+                        string localTime = localDate.ToString("HH:mm");
+                        string localDateOnly = localDate.ToString("MM/dd/yyyy");
+
+                        string schedScanFile = "";
+
+                        // The first schedule file that matches now wins. At most one scheduled scan
+                        // runs per registry event.
+                        foreach (FileInfo file in Files)
                         {
-                            tempSched = (ScheduleScanRequest)x.Deserialize(reader);
-                            if (CheckScanRequest(tempSched, localTime, localDateOnly))
+                            using (StreamReader reader = new StreamReader(kSchedulePath + file.Name))
                             {
-                                schedScanFile = file.Name;
-                                doScanReqLocal = tempSched.ScanRequest;
-                                break;
+                                tempSched = (ScheduleScanRequest)x.Deserialize(reader);
+                                if (CheckScanRequest(tempSched, localTime, localDateOnly))
+                                {
+                                    schedScanFile = file.Name;
+                                    doScanReqLocal = tempSched.ScanRequest;
+                                    break;
+                                }
                             }
                         }
-                    }
 
-                    if (doScanReqLocal != null)
-                    {
-                        // Like DoScan, the run gets a new execution token source, which CancelScan
-                        // cancels, and starts without a scan date.
-                        CreateCurrentCancellationTokenSource();
-                        _currentScanDate = string.Empty;
+                        if (doScanReqLocal != null)
                         {
-                            var cancellationToken = _currentExecutionCTS.Token;
-
-                            Func<DoScanResponse, bool> responseFunctionWrapper = (doScanResponse) =>
+                            // Like DoScan, the run gets a new execution token source, which CancelScan
+                            // cancels, and starts without a scan date.
+                            CreateCurrentCancellationTokenSource();
+                            _currentScanDate = string.Empty;
                             {
-                                if (cancellationToken.IsCancellationRequested)
+                                var cancellationToken = _currentExecutionCTS.Token;
+
+                                Func<DoScanResponse, bool> responseFunctionWrapper = (doScanResponse) =>
                                 {
-                                    return false;
-                                }
-                                var contractResponse = new ContractResponse()
-                                {
-                                    ContractVersion = ContractVersion,
-                                    Response = new ResponseData()
+                                    if (cancellationToken.IsCancellationRequested)
                                     {
-                                        Data = Serializer.Serialize(doScanResponse)
+                                        return false;
                                     }
+                                    var contractResponse = new ContractResponse()
+                                    {
+                                        ContractVersion = ContractVersion,
+                                        Response = new ResponseData()
+                                        {
+                                            Data = Serializer.Serialize(doScanResponse)
+                                        }
+                                    };
+
+                                    var brokerResponseTask = new BrokerResponseTask()
+                                    {
+                                        IsComplete = false,
+                                        PercentageComplete = doScanResponse.percentageComplete,
+                                        ContractResponse = contractResponse,
+                                        KeepAliveMinutes = DAYS_IN_MINUTES_7,
+                                    };
+
+                                    return true;
+
                                 };
 
-                                var brokerResponseTask = new BrokerResponseTask()
+                                // A one-time schedule frees its slot and deletes its file before it
+                                // runs, so a later event in the same 10-minute window cannot start it
+                                // again.
+                                if (tempSched.ScheduleFrequency == ScanFrequency.None)
                                 {
-                                    IsComplete = false,
-                                    PercentageComplete = doScanResponse.percentageComplete,
-                                    ContractResponse = contractResponse,
-                                    KeepAliveMinutes = DAYS_IN_MINUTES_7,
-                                };
+                                    // remove the file from scheduleAvailability file
+                                    string scheduleAvailabilityFile = "scheduleAvailability.xml";
+                                    XmlSerializer xSSS = new XmlSerializer(typeof(ScheduleScanSlots));
+                                    ScheduleScanSlots sssRead = new ScheduleScanSlots();
+                                    using (StreamReader reader = new StreamReader(kSchedulePath + scheduleAvailabilityFile))
+                                    {
+                                        sssRead = (ScheduleScanSlots)xSSS.Deserialize(reader);
+                                    }
+                                    // TaskID N maps to slot N-1, matching how ScheduleNewScan assigns
+                                    // slots.
+                                    sssRead.slotAvailability[tempSched.TaskID - 1] = false;
+                                    using (StreamWriter writer = new StreamWriter(kSchedulePath + scheduleAvailabilityFile))
+                                    {
+                                        xSSS.Serialize(writer, sssRead);
+                                    }
 
-                                return true;
-
-                            };
-
-                            // A one-time schedule frees its slot and deletes its file before it
-                            // runs, so a later event in the same 10-minute window cannot start it
-                            // again.
-                            if (tempSched.ScheduleFrequency == ScanFrequency.None)
-                            {
-                                // remove the file from scheduleAvailability file
-                                string scheduleAvailabilityFile = "scheduleAvailability.xml";
-                                XmlSerializer xSSS = new XmlSerializer(typeof(ScheduleScanSlots));
-                                ScheduleScanSlots sssRead = new ScheduleScanSlots();
-                                using (StreamReader reader = new StreamReader(kSchedulePath + scheduleAvailabilityFile))
-                                {
-                                    sssRead = (ScheduleScanSlots)xSSS.Deserialize(reader);
-                                }
-                                // TaskID N maps to slot N-1, matching how ScheduleNewScan assigns
-                                // slots.
-                                sssRead.slotAvailability[tempSched.TaskID - 1] = false;
-                                using (StreamWriter writer = new StreamWriter(kSchedulePath + scheduleAvailabilityFile))
-                                {
-                                    xSSS.Serialize(writer, sssRead);
+                                    try
+                                    {
+                                        // delete the file containing the scan schedule
+                                        File.Delete(kSchedulePath + schedScanFile);
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        Logger.Log(Logger.LogSeverity.Error, "Exception while deleting ScheduleScanRequest: " + e.Message);
+                                    }
                                 }
 
-                                try
-                                {
-                                    // delete the file containing the scan schedule
-                                    File.Delete(kSchedulePath + schedScanFile);
-                                }
-                                catch (Exception e)
-                                {
-                                    Logger.Log(Logger.LogSeverity.Error, "Exception while deleting ScheduleScanRequest: " + e.Message);
-                                }
+                                RunAllTests(doScanReqLocal, responseFunctionWrapper, cancellationToken);
                             }
 
-                            RunAllTests(doScanReqLocal, responseFunctionWrapper, cancellationToken);
-                        }
-
-                        // A scheduled run is written to history only when SaveScanResult is still
-                        // true after RunAllTests.
-                        if (SaveScanResult == true)
-                        {
-                            // Save Schedule scan Logs
-                            string finalResultCode = _finalResponse.finalResultCode;
-                            string finalResultCodeDescription = _finalResponse.resultDescription;
-
-                            // The summary gets a Failed flag when any test failed and a Cancelled
-                            // flag when any test was cancelled. In CalculateSummary, cancellation
-                            // takes priority.
-                            ScanLogSummary overrallResult = CalculateSummary(_finalResponse.Responses, _finalResponse.Responses.Any(r => r.GroupResults.Any(g => g.TestResults.Any(t => t.Result == TestResultType.Failed))),
-                                    _finalResponse.Responses.Any(r => r.GroupResults.Any(g => g.TestResults.Any(t => t.Result == TestResultType.Cancelled))), finalResultCode, finalResultCodeDescription, new ScanLogSummaryHeader());
-
-                            // SaveSummary deletes every file in ScanHistory before it writes the
-                            // summary. The category files must therefore be written after it, as
-                            // they are here.
-                            SaveSummary(overrallResult);
-
-                            int i = 1;
-                            foreach (var item in _finalResponse.Responses)
+                            // A scheduled run is written to history only when SaveScanResult is still
+                            // true after RunAllTests.
+                            if (SaveScanResult == true)
                             {
-                                // Each response's category is the ModuleName of its first group.
-                                // First throws when a response has no groups.
-                                var category = item.GroupResults.Select(gr => gr.ModuleName).First();
-                                // The category must be in ListCategoryInformation, which comes
-                                // from the last GetItemsToScan or its cache file. First throws
-                                // when it is missing.
-                                var categoryInformation = ListCategoryInformation.Where(c => c.Id == category).First();
-                                var scanLogResponse = new ScanLogResponse(item);
-                                var scanLogStorableCategory = new ScanLogStorableCategory(categoryInformation.Id, scanLogResponse, categoryInformation);
-                                scanLogStorableCategory.LocalizedItems = tempSched.ScanRequest.LocalizedItems.ToArray();
+                                // Save Schedule scan Logs
+                                string finalResultCode = _finalResponse.finalResultCode;
+                                string finalResultCodeDescription = _finalResponse.resultDescription;
 
-                                string serializedStorableCategory = Serializer.Serialize(scanLogStorableCategory);
+                                // The summary gets a Failed flag when any test failed and a Cancelled
+                                // flag when any test was cancelled. In CalculateSummary, cancellation
+                                // takes priority.
+                                ScanLogSummary overrallResult = CalculateSummary(_finalResponse.Responses, _finalResponse.Responses.Any(r => r.GroupResults.Any(g => g.TestResults.Any(t => t.Result == TestResultType.Failed))),
+                                        _finalResponse.Responses.Any(r => r.GroupResults.Any(g => g.TestResults.Any(t => t.Result == TestResultType.Cancelled))), finalResultCode, finalResultCodeDescription, new ScanLogSummaryHeader());
 
-                                // The counter prefix keeps category files apart and in order,
-                                // giving names like "1" + prefix + ".cpu.xml". Readers look for
-                                // "Components" in the file name.
-                                string fileNameCategory = i.ToString() + ScanScheduleHistory.CategoryNamePrefix + "." + categoryInformation.Id + ".xml";
-                                File.WriteAllText(kResultPath + fileNameCategory, serializedStorableCategory, Encoding.UTF8);
-                                i++;
+                                // SaveSummary deletes every file in ScanHistory before it writes the
+                                // summary. The category files must therefore be written after it, as
+                                // they are here.
+                                SaveSummary(overrallResult);
+
+                                int i = 1;
+                                foreach (var item in _finalResponse.Responses)
+                                {
+                                    // Each response's category is the ModuleName of its first group.
+                                    // First throws when a response has no groups.
+                                    var category = item.GroupResults.Select(gr => gr.ModuleName).First();
+                                    // The category must be in ListCategoryInformation, which comes
+                                    // from the last GetItemsToScan or its cache file. First throws
+                                    // when it is missing.
+                                    var categoryInformation = ListCategoryInformation.Where(c => c.Id == category).First();
+                                    var scanLogResponse = new ScanLogResponse(item);
+                                    var scanLogStorableCategory = new ScanLogStorableCategory(categoryInformation.Id, scanLogResponse, categoryInformation);
+                                    scanLogStorableCategory.LocalizedItems = tempSched.ScanRequest.LocalizedItems.ToArray();
+
+                                    string serializedStorableCategory = Serializer.Serialize(scanLogStorableCategory);
+
+                                    // The counter prefix keeps category files apart and in order,
+                                    // giving names like "1" + prefix + ".cpu.xml". Readers look for
+                                    // "Components" in the file name.
+                                    string fileNameCategory = i.ToString() + ScanScheduleHistory.CategoryNamePrefix + "." + categoryInformation.Id + ".xml";
+                                    File.WriteAllText(kResultPath + fileNameCategory, serializedStorableCategory, Encoding.UTF8);
+                                    i++;
+                                }
                             }
                         }
                     }
-
-                    // This release pairs with the WaitOne above and runs whether or not a schedule
-                    // matched.
-                    _semaphore.Release();
+                    finally
+                    {
+                        // This release pairs with the WaitOne above and runs whether or not a
+                        // schedule matched, and when the run throws.
+                        _semaphore.Release();
+                    }
                 });
 
                 return new EventResponse() { Data = "Scan was Executed", DataType = "string", KeepAliveMinutes = DAYS_IN_MINUTES_7 };

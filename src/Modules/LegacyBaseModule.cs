@@ -583,11 +583,11 @@ namespace Evritra.HardwareScanPlugin.Modules
 
                 // This check runs after IsBlockedMessage has had its chance, and a partial that
                 // was just sent has already copied its percentage into
-                // _lastSentPercentageCompleted, which makes the difference zero. So after a send
-                // only a 100% result goes out a second time. A blocked partial is forced out once
-                // it has moved more than 10 points past the last sent value: last sent 30, now 45,
-                // difference 15, so it is sent.
-                if (partial.PercentageComplete == 100 || (partial.PercentageComplete != 0 && partial.PercentageComplete - _lastSentPercentageCompleted > 10))
+                // _lastSentPercentageCompleted, so it does not go out a second time, nor does a
+                // 100% result on the lines after it. A blocked partial is forced out once it has
+                // reached 100% or moved more than 10 points past the last sent value: last sent
+                // 30, now 45, difference 15, so it is sent.
+                if (partial.PercentageComplete != _lastSentPercentageCompleted && (partial.PercentageComplete == 100 || (partial.PercentageComplete != 0 && partial.PercentageComplete - _lastSentPercentageCompleted > 10)))
                 {
                     _lastSentElappsedMilliseconds = partial.EllappsedMilliseconds;
                     _lastSentPercentageCompleted = partial.PercentageComplete;
@@ -847,10 +847,9 @@ namespace Evritra.HardwareScanPlugin.Modules
             if (elapsedMilliseconds - lastSentElappsedMilliseconds >= 50000)
             {
                 _requestFromHandleTimer = true;
-                // The last-sent markers take the partial's own elapsed time before it is
-                // overwritten with the stopwatch value. The next heartbeat is therefore measured
-                // from when that partial was produced, not from this send.
-                _lastSentElappsedMilliseconds = partial.EllappsedMilliseconds;
+                // The last-sent markers take the time of this send, so the next heartbeat is
+                // measured from it.
+                _lastSentElappsedMilliseconds = elapsedMilliseconds;
                 _lastSentPercentageCompleted = partial.PercentageComplete;
 
                 // This mutates the same TestResult object that the output callback last produced,

@@ -65,10 +65,10 @@ namespace Evritra.HardwareScanPlugin.Utils
 
         public static string FormatTimestampToUtc(string timestamp)
         {
-            DateTime parsedDate = DateTime.Parse(timestamp);
             string strDate;
             try
             {
+                DateTime parsedDate = DateTime.Parse(timestamp);
                 strDate = parsedDate.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture);
             }
             catch (Exception e)
