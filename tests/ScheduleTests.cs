@@ -113,7 +113,10 @@ namespace Evritra.HardwareScanPlugin.Tests
             Assert.Equal("OK", Register(Schedule(ScanFrequency.None, DateTime.Now)));
 
             var reaction = new EventReaction { MonitorName = "RegistryMonitor", TriggerName = "HardwareScanPlugin.Scheduler" };
+            // On a machine whose dates are written 13.12.2026.
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
             var response = Serializer.Deserialize<EventResponse>(host.Plugin.HandleEvent(Serializer.Serialize(reaction)));
+            CultureInfo.DefaultThreadCurrentCulture = null;
 
             Assert.Equal("Scan was Executed", response.Data);
             // A one-time schedule is used up.

@@ -1627,8 +1627,8 @@ namespace Evritra.HardwareScanPlugin.Modules
                         DateTime localDate = DateTime.Now;
                         // Both formats must match what CheckScanRequest and the stored schedule files
                         // expect. "HH" is the 24-hour clock.
-                        string localTime = localDate.ToString("HH:mm");
-                        string localDateOnly = localDate.ToString("MM/dd/yyyy");
+                        string localTime = localDate.ToString("HH:mm", CultureInfo.InvariantCulture);
+                        string localDateOnly = localDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
 
                         string schedScanFile = "";
 
@@ -1899,7 +1899,7 @@ namespace Evritra.HardwareScanPlugin.Modules
                         // minutes from now. Only one-time schedules can be in the past here,
                         // because the others are moved forward. A run that is less than 10 minutes
                         // late is kept, since OnRegistryChangeEventAsync can still start it.
-                        if (nextExecTime < currentDate && !TimeDifferenceCalculator(nextExecTime.ToString("HH:mm"), currentDate.ToString("HH:mm"), 10))
+                        if (nextExecTime < currentDate && !TimeDifferenceCalculator(nextExecTime.ToString("HH:mm", CultureInfo.InvariantCulture), currentDate.ToString("HH:mm", CultureInfo.InvariantCulture), 10))
                         {
                             filesToDelete.Add(file);
                             continue;
@@ -1928,7 +1928,7 @@ namespace Evritra.HardwareScanPlugin.Modules
                     using (StreamReader reader = new StreamReader(kSchedulePath + file.Name))
                     {
                         tempSched = (ScheduleScanRequest)x.Deserialize(reader);
-                        tempSched.NextExecutionDate = scanScheduleList[i].Item1.ToString(format);
+                        tempSched.NextExecutionDate = scanScheduleList[i].Item1.ToString(format, CultureInfo.InvariantCulture);
                         scansResponse.ScheduleRequests.Add(tempSched);
                     }
                 }
