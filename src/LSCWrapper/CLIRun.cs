@@ -303,21 +303,21 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
         {
             // DiagnosticId "1" means a quick test; any other value, null included, means extended.
             var diagnosticType = (argument.DiagnosticId == "1") ? "Q" : "E";
-            string processParamaters;
+            string processParameters;
             // When any caller metadata is missing, the data-collection and caller options are left
             // out. Here the resource comes after the test option because of the {0} {2} {1} order.
             if ((argument.AppKey == null) || (argument.AppName == null) || (argument.AppVersion == null) || (argument.DataCollection == null))
             {
                 Logger.Log(Logger.LogSeverity.Debug, "Missing parameters.");
-                processParamaters = String.Format("{0} {2} {1} --LSC", QuoteArgument("-M" + argument.ModuleName), QuoteArgument(argument.Resource), QuoteArgument("-" + diagnosticType + argument.ShortName));
+                processParameters = String.Format("{0} {2} {1} --LSC", QuoteArgument("-M" + argument.ModuleName), QuoteArgument(argument.Resource), QuoteArgument("-" + diagnosticType + argument.ShortName));
             }
             else
             {
-                processParamaters = QuoteArgument("-M" + argument.ModuleName) + " " + QuoteArgument("-" + diagnosticType + argument.ShortName) + " " + QuoteArgument(argument.Resource) + " " + QuoteArgument("--data-collection=" + argument.DataCollection) + " " + QuoteArgument("--Caller=" + argument.AppName + ", " + argument.AppVersion + ", " + argument.AppKey) + " --LSC";
+                processParameters = QuoteArgument("-M" + argument.ModuleName) + " " + QuoteArgument("-" + diagnosticType + argument.ShortName) + " " + QuoteArgument(argument.Resource) + " " + QuoteArgument("--data-collection=" + argument.DataCollection) + " " + QuoteArgument("--Caller=" + argument.AppName + ", " + argument.AppVersion + ", " + argument.AppKey) + " --LSC";
             }
 
-            Logger.Log(Logger.LogSeverity.Debug, "Parameters: " + processParamaters);
-            Process process = PrepareProcess(_cliPath, processParamaters);
+            Logger.Log(Logger.LogSeverity.Debug, "Parameters: " + processParameters);
+            Process process = PrepareProcess(_cliPath, processParameters);
             return RunAsync(process, callback, cancellationToken);
         }
 
@@ -448,22 +448,22 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                 procDeleteTask.WaitForExit();
                 procDeleteTask.Close();
 
-                ProcessStartInfo psiDeleteTask2 = new ProcessStartInfo();
-                Process procDeleteTask2 = new Process();
-                psiDeleteTask2.FileName = kSchtasksPath;
-                psiDeleteTask2.Arguments = "/delete /tn \"Evritra\\ImController\\Plugins\\ZenneTo_DeleteRegistryEntry" + slotID.ToString() + "\" /f";
-                psiDeleteTask2.CreateNoWindow = true;
-                psiDeleteTask2.UseShellExecute = false;
-                psiDeleteTask2.RedirectStandardOutput = true;
-                procDeleteTask2.StartInfo = psiDeleteTask2;
-                procDeleteTask2.Start();
-                procDeleteTask2.WaitForExit();
+                ProcessStartInfo psiDeleteRegistryEntryTask = new ProcessStartInfo();
+                Process procDeleteRegistryEntryTask = new Process();
+                psiDeleteRegistryEntryTask.FileName = kSchtasksPath;
+                psiDeleteRegistryEntryTask.Arguments = "/delete /tn \"Evritra\\ImController\\Plugins\\ZenneTo_DeleteRegistryEntry" + slotID.ToString() + "\" /f";
+                psiDeleteRegistryEntryTask.CreateNoWindow = true;
+                psiDeleteRegistryEntryTask.UseShellExecute = false;
+                psiDeleteRegistryEntryTask.RedirectStandardOutput = true;
+                procDeleteRegistryEntryTask.StartInfo = psiDeleteRegistryEntryTask;
+                procDeleteRegistryEntryTask.Start();
+                procDeleteRegistryEntryTask.WaitForExit();
 
 
-                var exitCode = procDeleteTask2.ExitCode;
+                var exitCode = procDeleteRegistryEntryTask.ExitCode;
 
-                String result = procDeleteTask2.StandardOutput.ReadLine();
-                procDeleteTask2.Close();
+                String result = procDeleteRegistryEntryTask.StandardOutput.ReadLine();
+                procDeleteRegistryEntryTask.Close();
             }
             catch (Exception ex)
             {
@@ -504,12 +504,10 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
             //Schedule task register
             String registerTaskName = "Evritra\\ImController\\Plugins\\ZenneTo_RegisterTask" + slotID.ToString();
             String registerScheduleDeleteName = "Evritra\\ImController\\Plugins\\ZenneTo_DeleteRegistryEntry" + slotID.ToString();
-            var registerTask = new Process();
-            registerTask = PrepareProcess(kSchtasksPath, "/Create /TN \"" + registerTaskName + "\" /XML \"" + tempXMLPath + "\" /F");
+            var registerTask = PrepareProcess(kSchtasksPath, "/Create /TN \"" + registerTaskName + "\" /XML \"" + tempXMLPath + "\" /F");
 
             //Schedule reg delete
-            var registerScheduleDelete = new Process();
-            registerScheduleDelete = PrepareProcess(kSchtasksPath, "/Create /TN \"" + registerScheduleDeleteName + "\" /XML \"" + deleteRegistryXMLPath + "\" /F");
+            var registerScheduleDelete = PrepareProcess(kSchtasksPath, "/Create /TN \"" + registerScheduleDeleteName + "\" /XML \"" + deleteRegistryXMLPath + "\" /F");
 
             // The delete-entry task is registered before the main task; only the main task's
             // result is returned. Signature checking is off because schtasks is not the CLI.
@@ -570,21 +568,19 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
             options = options + "add hklm\\SOFTWARE\\Evritra\\HardwareScanPlugin\\Scheduler /v start /t reg_dword /d 2 /f /reg:32\" " + scheduleFrequency + " /sd " + scheduleDate + " /st " + scheduleScan.ScheduleTime + " /F /RU \"SYSTEM\" ";
 
             //Add one minute to start time to generate Registry deleting time
-            DateTime scheduleTimeAddOneMinite = new DateTime(Convert.ToInt32(dateFormatedScheduleDate[2]), Convert.ToInt32(dateFormatedScheduleDate[1]), Convert.ToInt32(dateFormatedScheduleDate[0]), Convert.ToInt32(scheduleHours[0]), Convert.ToInt32(scheduleHours[1]), 0);
-            scheduleTimeAddOneMinite = scheduleTimeAddOneMinite.AddMinutes(1.0);
+            DateTime scheduleTimeAddOneMinute = new DateTime(Convert.ToInt32(dateFormatedScheduleDate[2]), Convert.ToInt32(dateFormatedScheduleDate[1]), Convert.ToInt32(dateFormatedScheduleDate[0]), Convert.ToInt32(scheduleHours[0]), Convert.ToInt32(scheduleHours[1]), 0);
+            scheduleTimeAddOneMinute = scheduleTimeAddOneMinute.AddMinutes(1.0);
             // Adding the minute can roll the date, for example 31/12/2024 23:59 becomes 01/01/2025
             // 00:00; the new date is then formatted in the same order as scheduleDate.
-            String newScheduleDate = (shortPattern.StartsWith("M")) ? string.Format("{0:MM/dd/yyyy}", scheduleTimeAddOneMinite) : string.Format("{0:dd/MM/yyyy}", scheduleTimeAddOneMinite); ;
-            String newScheduleTime = string.Format("{0:HH:mm}", scheduleTimeAddOneMinite);
+            String newScheduleDate = (shortPattern.StartsWith("M")) ? string.Format("{0:MM/dd/yyyy}", scheduleTimeAddOneMinute) : string.Format("{0:dd/MM/yyyy}", scheduleTimeAddOneMinute);
+            String newScheduleTime = string.Format("{0:HH:mm}", scheduleTimeAddOneMinute);
 
             var deleteRegistry = "/create /tn \"" + registerScheduleDeleteName + "\" /tr \"\"c:\\WINDOWS\\system32\\reg.exe\" ";
             deleteRegistry = deleteRegistry + "delete hklm\\SOFTWARE\\Evritra\\HardwareScanPlugin\\Scheduler /v start /f /reg:32\" " + scheduleFrequency + " /sd " + newScheduleDate + " /st " + newScheduleTime + " /F /RU \"SYSTEM\" ";
 
-            var registerTask = new Process();
-            registerTask = PrepareProcess(kSchtasksPath, options);
+            var registerTask = PrepareProcess(kSchtasksPath, options);
 
-            var registerScheduleDelete = new Process();
-            registerScheduleDelete = PrepareProcess(kSchtasksPath, deleteRegistry);
+            var registerScheduleDelete = PrepareProcess(kSchtasksPath, deleteRegistry);
             RunSync(registerScheduleDelete, false);
             return RunSync(registerTask, false);
         }
@@ -626,8 +622,8 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
             try
             {
                 _currentProcess = process;
-                System.Text.StringBuilder output = new System.Text.StringBuilder();
-                System.Text.StringBuilder error = new System.Text.StringBuilder();
+                StringBuilder output = new StringBuilder();
+                StringBuilder error = new StringBuilder();
                 using (AutoResetEvent outputWaitHandle = new AutoResetEvent(false))
                 using (AutoResetEvent errorWaitHandle = new AutoResetEvent(false))
                 {
