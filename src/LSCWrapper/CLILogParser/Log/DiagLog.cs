@@ -231,7 +231,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.CLILogParser.Log
                 // Splitting on the module marker leaves pieces with no header, such as a leading
                 // empty one. Module.Parse rejects those.
                 string[] modulesList = moduleStr.Split(new[] { LogConstants.START_MODULE }, StringSplitOptions.None);
-                List<DiagLogModule> moduleResultList = new List<DiagLogModule>(); ;
+                List<DiagLogModule> moduleResultList = new List<DiagLogModule>();
                 foreach (string moduleContent in modulesList)
                 {
                     DiagLogModule module = new DiagLogModule(moduleContent);
@@ -249,7 +249,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.CLILogParser.Log
         /// <summary>
         /// Gets the path of the log file.
         /// </summary>
-        private string Path => System.IO.Path.Combine(LogConstants.LOG_DIRECTORY, "ldiag.log");
+        private string Path => System.IO.Path.Combine(LogConstants.LOG_DIRECTORY, LogConstants.LOG_FILE_NAME);
         
         private string LogContent { get; set; }
 
@@ -280,7 +280,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.CLILogParser.Log
                             lastExecution = lastExecutionScan
                                        .Split(new string[] { LogConstants.BEGIN_EXECUTION }, StringSplitOptions.None)
                                        .ToList()
-                                       .Where(log => log.Contains("Start Date and Time: " + lastScanDate))
+                                       .Where(log => log.Contains(LogConstants.START_DATE_TIME + ": " + lastScanDate))
                                        .LastOrDefault() ?? string.Empty;
                         }
                         else

@@ -102,7 +102,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.CLILogParser.Log
             if (headerLine.Length < 2) { return false; }
             // For example, "20240101T120000UTC" becomes "20240101T120000" before parsing.
             // ParseExact throws on any other layout.
-            this.ExecutionTime = DateTime.ParseExact(headerLine[0].Replace("UTC", ""), "yyyyMMddTHHmmss", System.Globalization.CultureInfo.InvariantCulture);
+            this.ExecutionTime = DateTime.ParseExact(headerLine[0].Replace(LogConstants.UTC, ""), LogConstants.LOG_DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture);
             this.Token = headerLine[1];
             this.UDI = lines[1].Replace("UDI: ", "");
             this.Name = lines[2].Replace("DISPLAY_NAME: ", "");

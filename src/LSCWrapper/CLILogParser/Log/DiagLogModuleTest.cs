@@ -53,7 +53,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.CLILogParser.Log
                     }
                     else if (type == LogConstants.TEST_START)
                     {
-                        ExecutionTime = DateTime.ParseExact(timestamp.Replace("UTC", ""), "yyyyMMddTHHmmss", CultureInfo.InvariantCulture);
+                        ExecutionTime = DateTime.ParseExact(timestamp.Replace(LogConstants.UTC, ""), LogConstants.LOG_DATE_FORMAT, CultureInfo.InvariantCulture);
                         Name = content;
                     }
                     else if (type == LogConstants.TEST_STOP)

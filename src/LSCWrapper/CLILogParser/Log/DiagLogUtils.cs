@@ -8,7 +8,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.CLILogParser.Log
     internal class DiagLogUtils
     {
         /// <summary>
-        /// Parse string with format "name:value" and convert iit in properties item list.
+        /// Parse string with format "name:value" and convert it in properties item list.
         /// </summary>
         /// <param name="propertiesStr">Properties string</param>
         /// <returns>DiagLogProperty list</returns>
@@ -39,8 +39,8 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper.CLILogParser.Log
             var resources = new List<DiagLogResource>();
             // Each ">>>" marks a new block whose first line is the date. For example
             // "A\r\nINDEX:2\r\nmsg" gives date "A", index "2" and one resource "msg".
-            var resourcesGroppedByDate = resourcesStr.Trim().Split(new string[] { ">>>" }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (var resourcesByDate in resourcesGroppedByDate)
+            var resourcesGroupedByDate = resourcesStr.Trim().Split(new string[] { ">>>" }, StringSplitOptions.RemoveEmptyEntries);
+            foreach (var resourcesByDate in resourcesGroupedByDate)
             {
                 var resourcesLines = new List<string>(resourcesByDate.Trim().Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries));
                 if (resourcesLines.Any())
