@@ -89,8 +89,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                                              Int32.Parse(timeParts[1]), 0);
                     // The end boundary is twelve hours after the start, so a one-time trigger
                     // missed by more than twelve hours never fires.
-                    DateTime end_time = start_time;
-                    end_time = end_time.AddHours(12);
+                    DateTime end_time = start_time.AddHours(12);
                     // The "s" format writes a sortable local time with no offset, for example
                     // 14:30 becomes T14:30:00, so the task runs at local wall-clock time.
                     root.SelectSingleNode("//ns:Task//ns:RegistrationInfo//ns:Date", xnm).InnerText = start_time.ToString("s");
@@ -123,8 +122,7 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
 
                     // Parse and Update the SchedScan Time
                     start_time = start_time.AddMinutes(1);
-                    end_time = start_time;
-                    end_time = end_time.AddHours(12);
+                    end_time = start_time.AddHours(12);
                     root.SelectSingleNode("//ns:Task//ns:RegistrationInfo//ns:Date", xnm).InnerText = start_time.ToString("s");
                     root.SelectSingleNode("//ns:Task//ns:Triggers//ns:TimeTrigger//ns:StartBoundary", xnm).InnerText = start_time.ToString("s");
                     root.SelectSingleNode("//ns:Task//ns:Triggers//ns:TimeTrigger//ns:EndBoundary", xnm).InnerText = end_time.ToString("s");
@@ -174,11 +172,9 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                     DateTime start_time = new DateTime(Int32.Parse(dateParts[2]), Int32.Parse(dateParts[0]),
                                             Int32.Parse(dateParts[1]), Int32.Parse(timeParts[0]),
                                                             Int32.Parse(timeParts[1]), 0);
-                    DateTime end_time = start_time;
-                    end_time = end_time.AddHours(12);
                     root.SelectSingleNode("//ns:Task//ns:RegistrationInfo//ns:Date", xnm).InnerText = start_time.ToString("s");
-                    // Daily uses a CalendarTrigger, and no end boundary is written, so the
-                    // computed end time is unused here and the trigger repeats with no end.
+                    // Daily uses a CalendarTrigger, and no end boundary is written, so the trigger
+                    // repeats with no end.
                     root.SelectSingleNode("//ns:Task//ns:Triggers//ns:CalendarTrigger//ns:StartBoundary", xnm).InnerText = start_time.ToString("s");
                     root.SelectSingleNode("//ns:Task//ns:Actions//ns:Exec//ns:Command", xnm).InnerText = @"%windir%\System32\reg.exe";
                     root.SelectSingleNode("//ns:Task//ns:Actions//ns:Exec//ns:Arguments", xnm).InnerText = @"add hklm\SOFTWARE\Evritra\HardwareScanPlugin\Scheduler /v start /t reg_dword /d 2 /f /reg:32";
@@ -201,8 +197,6 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
 
                     // Parse and Update the SchedScan Time
                     start_time = start_time.AddMinutes(1);
-                    end_time = start_time;
-                    end_time = end_time.AddHours(12);
                     root.SelectSingleNode("//ns:Task//ns:RegistrationInfo//ns:Date", xnm).InnerText = start_time.ToString("s");
                     root.SelectSingleNode("//ns:Task//ns:Triggers//ns:CalendarTrigger//ns:StartBoundary", xnm).InnerText = start_time.ToString("s");
                     root.SelectSingleNode("//ns:Task//ns:Actions//ns:Exec//ns:Command", xnm).InnerText = @"%windir%\System32\reg.exe";
@@ -248,8 +242,6 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                     DateTime start_time = new DateTime(Int32.Parse(dateParts[2]), Int32.Parse(dateParts[0]),
                                             Int32.Parse(dateParts[1]), Int32.Parse(timeParts[0]),
                                                             Int32.Parse(timeParts[1]), 0);
-                    DateTime end_time = start_time;
-                    end_time = end_time.AddHours(12);
                     root.SelectSingleNode("//ns:Task//ns:RegistrationInfo//ns:Date", xnm).InnerText = start_time.ToString("s");
                     root.SelectSingleNode("//ns:Task//ns:Triggers//ns:CalendarTrigger//ns:StartBoundary", xnm).InnerText = start_time.ToString("s");
                     var childNode = root.SelectSingleNode("//ns:Task//ns:Triggers//ns:CalendarTrigger//ns:ScheduleByWeek", xnm).FirstChild;
@@ -282,8 +274,6 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
 
                     // Parse and Update the SchedScan Time
                     start_time = start_time.AddMinutes(1);
-                    end_time = start_time;
-                    end_time = end_time.AddHours(12);
                     root.SelectSingleNode("//ns:Task//ns:RegistrationInfo//ns:Date", xnm).InnerText = start_time.ToString("s");
                     root.SelectSingleNode("//ns:Task//ns:Triggers//ns:CalendarTrigger//ns:StartBoundary", xnm).InnerText = start_time.ToString("s");
                     childNode = root.SelectSingleNode("//ns:Task//ns:Triggers//ns:CalendarTrigger//ns:ScheduleByWeek", xnm).FirstChild;
@@ -335,8 +325,6 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
                     DateTime start_time = new DateTime(Int32.Parse(dateParts[2]), Int32.Parse(dateParts[0]),
                                             Int32.Parse(dateParts[1]), Int32.Parse(timeParts[0]),
                                             Int32.Parse(timeParts[1]), 0);
-                    DateTime end_time = start_time;
-                    end_time = end_time.AddHours(12);
                     root.SelectSingleNode("//ns:Task//ns:RegistrationInfo//ns:Date", xnm).InnerText = start_time.ToString("s");
                     root.SelectSingleNode("//ns:Task//ns:Triggers//ns:CalendarTrigger//ns:StartBoundary", xnm).InnerText = start_time.ToString("s");
                     // The monthly trigger repeats on the start date's day number, so a start on
@@ -364,8 +352,6 @@ namespace Evritra.HardwareScanPlugin.LSCWrapper
 
                     // Parse and Update the SchedScan Time
                     start_time = start_time.AddMinutes(1);
-                    end_time = start_time;
-                    end_time = end_time.AddHours(12);
                     root.SelectSingleNode("//ns:Task//ns:RegistrationInfo//ns:Date", xnm).InnerText = start_time.ToString("s");
                     root.SelectSingleNode("//ns:Task//ns:Triggers//ns:CalendarTrigger//ns:StartBoundary", xnm).InnerText = start_time.ToString("s");
                     // The day of month is taken again after the one-minute shift, so a scan at
