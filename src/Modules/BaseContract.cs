@@ -188,13 +188,13 @@ namespace Evritra.HardwareScanPlugin.Modules
 
         private Task<BrokerResponseTask> GetAndReplyStatusInformationAsync(ContractRequest request)
         {
-            var cLIRun = CLIRun.Instance;
+            var cliRun = CLIRun.Instance;
 
             Logger.Log(Logger.LogSeverity.Information, $"[start] Get-Status");
 
             // isFinalizingScan covers the short wait after the CLI exits, while the final response
             // is being stored.
-            var isScanInProgress = cLIRun.IsDiagRunning || isFinalizingScan;
+            var isScanInProgress = cliRun.IsDiagRunning || isFinalizingScan;
 
             var responseBrokerResponseTask = new BrokerResponseTask()
             {
@@ -367,19 +367,19 @@ namespace Evritra.HardwareScanPlugin.Modules
                 var scanRequest = Serializer.Deserialize<ScanAvaliabilityRequest>(commandParameter);
                 var testGroup = scanRequest.TestGroup.ToString().Trim().ToLowerInvariant();
 
-                var cLIRun = CLIRun.Instance;
+                var cliRun = CLIRun.Instance;
                 var count = 0;
                 // The method waits up to 20 × 500 ms, about 10 s, for a running diagnostic. After
                 // that it stops the CLI and marks the result as not to be saved.
-                while (cLIRun.IsDiagRunning)
+                while (cliRun.IsDiagRunning)
                 {
                     count++;
                     Thread.Sleep(500);
                     if (count >= 20)
                     {
                         SaveScanResult = false;
-                        cLIRun.StopCli();
-                        cLIRun.WaitDiagFinish();
+                        cliRun.StopCli();
+                        cliRun.WaitDiagFinish();
                         break;
                     }
                 }
@@ -438,7 +438,7 @@ namespace Evritra.HardwareScanPlugin.Modules
                     return true;
                 };
 
-                var runAllListResourcesResultCode = cLIRun.RunAllListResources(resources, diagnosticListResponder, cancellationToken);
+                var runAllListResourcesResultCode = cliRun.RunAllListResources(resources, diagnosticListResponder, cancellationToken);
 
                 // A non-zero CLI exit code is returned with failure data, and nothing is parsed.
                 if (runAllListResourcesResultCode != 0)
@@ -700,7 +700,7 @@ namespace Evritra.HardwareScanPlugin.Modules
             var serializeMethodInfo = typeof(Serializer).GetMethod("Serialize")
                 .MakeGenericMethod(new[] { responseMessageType });
 
-            var doScanResponse = new ContractResponse()
+            var keepAliveResponse = new ContractResponse()
             {
                 ContractVersion = ContractVersion,
                 Response = new ResponseData()
@@ -709,18 +709,18 @@ namespace Evritra.HardwareScanPlugin.Modules
                 }
             };
 
-            var doScanBrokerTask = new BrokerResponseTask()
+            var keepAliveBrokerTask = new BrokerResponseTask()
             {
                 IsComplete = false,
                 PercentageComplete = 0,
-                ContractResponse = doScanResponse,
+                ContractResponse = keepAliveResponse,
                 KeepAliveMinutes = DAYS_IN_MINUTES_7
             };
             // Replies go out every MIN_TIME_BETWEEN_RESPONSES (2000 ms) while a diagnostic runs.
             // intermediateResponseFunction must not be null when a diagnostic is running.
             while (CLIRun.Instance.IsDiagRunning)
             {
-                intermediateResponseFunction.Invoke(Serializer.Serialize(doScanBrokerTask));
+                intermediateResponseFunction.Invoke(Serializer.Serialize(keepAliveBrokerTask));
                 Thread.Sleep(MIN_TIME_BETWEEN_RESPONSES);
             }
 
@@ -734,7 +734,7 @@ namespace Evritra.HardwareScanPlugin.Modules
 
             Logger.Log(Logger.LogSeverity.Information, "[start] RunAllTests");
 
-            var cLIRun = CLIRun.Instance;
+            var cliRun = CLIRun.Instance;
             var runningDiag = new RunningDiagnostic();
             var runningDiagnosticSuite = new DiagnosticSuite();
 
@@ -927,7 +927,7 @@ namespace Evritra.HardwareScanPlugin.Modules
 
             // One argument set is built for each test still to run, carrying its module, group,
             // diagnostic id and short name.
-            var listDependeciesArguments = new List<Arguments>();
+            var listDependenciesArguments = new List<Arguments>();
 
             foreach (var info in testInfos)
             {
@@ -938,12 +938,12 @@ namespace Evritra.HardwareScanPlugin.Modules
                     DiagnosticId = info.DiagnosticId,
                     ShortName = info.ShortParameter
                 };
-                listDependeciesArguments.Add(arguments);
+                listDependenciesArguments.Add(arguments);
             }
 
             // The CLI gets the caller's token and the execution token, so either DoScan's caller
             // or CancelScan can stop it.
-            cLIRun.RunAllDiagnostics(listDependeciesArguments, diagnosticResponder, cancellationToken, _currentExecutionCTS.Token);
+            cliRun.RunAllDiagnostics(listDependenciesArguments, diagnosticResponder, cancellationToken, _currentExecutionCTS.Token);
 
             // Wait for RunningDiagnostic to update the last diagLog
             isFinalizingScan = true;
@@ -1133,7 +1133,7 @@ namespace Evritra.HardwareScanPlugin.Modules
             return finalList;
         }
 
-        private void HandlerTimer(Func<DoRecoverBadSectorsResponse, bool> partialResponseFunction, DoRecoverBadSectorsResponse doScanResponse, long elapsedMilliseconds, long lastSentElapsedMilliseconds)
+        private void HandlerTimer(Func<DoRecoverBadSectorsResponse, bool> partialResponseFunction, DoRecoverBadSectorsResponse doRecoverBadSectorsResponse, long elapsedMilliseconds, long lastSentElapsedMilliseconds)
         {
             // Replies here are spaced at least 20000 ms apart. The shared throttle clock is
             // updated even when there is no responder.
@@ -1142,7 +1142,7 @@ namespace Evritra.HardwareScanPlugin.Modules
                 _lastElapsedMilliseconds = elapsedMilliseconds;
                 if (partialResponseFunction != null)
                 {
-                    partialResponseFunction.Invoke(doScanResponse);
+                    partialResponseFunction.Invoke(doRecoverBadSectorsResponse);
                 }
             }
         }
@@ -1730,13 +1730,13 @@ namespace Evritra.HardwareScanPlugin.Modules
                                 // The summary gets a Failed flag when any test failed and a Cancelled
                                 // flag when any test was cancelled. In CalculateSummary, cancellation
                                 // takes priority.
-                                ScanLogSummary overrallResult = CalculateSummary(_finalResponse.Responses, _finalResponse.Responses.Any(r => r.GroupResults.Any(g => g.TestResults.Any(t => t.Result == TestResultType.Failed))),
+                                ScanLogSummary overallResult = CalculateSummary(_finalResponse.Responses, _finalResponse.Responses.Any(r => r.GroupResults.Any(g => g.TestResults.Any(t => t.Result == TestResultType.Failed))),
                                         _finalResponse.Responses.Any(r => r.GroupResults.Any(g => g.TestResults.Any(t => t.Result == TestResultType.Cancelled))), finalResultCode, finalResultCodeDescription, new ScanLogSummaryHeader());
 
                                 // SaveSummary deletes every file in ScanHistory before it writes the
                                 // summary. The category files must therefore be written after it, as
                                 // they are here.
-                                SaveSummary(overrallResult);
+                                SaveSummary(overallResult);
 
                                 int i = 1;
                                 foreach (var item in _finalResponse.Responses)
@@ -1822,14 +1822,14 @@ namespace Evritra.HardwareScanPlugin.Modules
                     continue;
                 }
 
-                groupResult.TestResults.ForEach(t1 =>
+                groupResult.TestResults.ForEach(testResult =>
                 {
-                    DiagLogModuleTest currentTestLog = currentLogModule.Tests.FirstOrDefault(t2 => IsSameTest(t2.Name, t1.Id));
+                    DiagLogModuleTest currentTestLog = currentLogModule.Tests.FirstOrDefault(logTest => IsSameTest(logTest.Name, testResult.Id));
                     if (currentTestLog != null)
                     {
-                        t1.Messages = currentTestLog.Messages;
-                        t1.StartDate = (DateTimeOffset)currentTestLog.ExecutionTime;
-                        t1.Duration = currentTestLog.Duration;
+                        testResult.Messages = currentTestLog.Messages;
+                        testResult.StartDate = currentTestLog.ExecutionTime;
+                        testResult.Duration = currentTestLog.Duration;
                     }
                 });
             }
@@ -2045,7 +2045,6 @@ namespace Evritra.HardwareScanPlugin.Modules
                 .Where(device => device != null && device.TestResults != null)
                 .SelectMany(device => device.TestResults);
 
-            allTestResults.Count(tr => tr.Result == TestResultType.Passed || tr.Result == TestResultType.NotRun);
             int failed = allTestResults.Count(tr => tr.Result == TestResultType.Failed);
             int warning = allTestResults.Count(tr => tr.Result == TestResultType.Warning);
             int inProgress = allTestResults.Count(tr => tr.Result == TestResultType.InProgress || tr.Result == TestResultType.Unknown);
@@ -2134,11 +2133,11 @@ namespace Evritra.HardwareScanPlugin.Modules
         {
             Logger.Log(Logger.LogSeverity.Information, "[start] ApplyGetDevicesRecoverBadSectors");
 
-            CLIRun cLIRun = CLIRun.Instance;
+            CLIRun cliRun = CLIRun.Instance;
             RunningDiagnostic runningDiag = new RunningDiagnostic();
 
             int count = 0;
-            while (cLIRun.IsDiagRunning)
+            while (cliRun.IsDiagRunning)
             {
                 count++;
                 Thread.Sleep(500);
@@ -2146,14 +2145,14 @@ namespace Evritra.HardwareScanPlugin.Modules
                 // rather than StopCli.
                 if (count >= 20)
                 {
-                    cLIRun.KillProcessWithCtrlC();
-                    cLIRun.WaitDiagFinish();
+                    cliRun.KillProcessWithCtrlC();
+                    cliRun.WaitDiagFinish();
                     break;
                 }
             }
 
             string getDevicesRecoverBadSectorsOutput = "";
-            var watcher = System.Diagnostics.Stopwatch.StartNew();
+            var watcher = Stopwatch.StartNew();
 
             Func<String, bool> diagnosticListResponder = (output) =>
             {
@@ -2199,7 +2198,7 @@ namespace Evritra.HardwareScanPlugin.Modules
                 return true;
             };
 
-            cLIRun.RunGetDevicesRecoverBadSector(diagnosticListResponder, cancellationToken);
+            cliRun.RunGetDevicesRecoverBadSector(diagnosticListResponder, cancellationToken);
 
             var getDevicesRecoverBadSectorsResult = CLIParser.ParseGetDevicesRecoverBadSector(getDevicesRecoverBadSectorsOutput);
 
@@ -2225,7 +2224,7 @@ namespace Evritra.HardwareScanPlugin.Modules
                     Groups = new List<Group>()
                 };
 
-                foreach (System.Tuple<string, string> device in getDevicesRecoverBadSectorsResult)
+                foreach (Tuple<string, string> device in getDevicesRecoverBadSectorsResult)
                 {
                     // A device is matched to a cached group by display name, and only groups with
                     // a RANDOM_SEEK test are offered.
@@ -2261,7 +2260,7 @@ namespace Evritra.HardwareScanPlugin.Modules
 
             var recoverBadSectorsRequest = Serializer.Deserialize<RecoverBadSectorsRequest>(sanitizedParameter);
 
-            Func<DoRecoverBadSectorsResponse, bool> responseFunctionWrapper = (DoRecoverBadSectorsResponse) =>
+            Func<DoRecoverBadSectorsResponse, bool> responseFunctionWrapper = (doRecoverBadSectorsResponse) =>
             {
                 if (cancellationToken.IsCancellationRequested)
                 {
@@ -2272,7 +2271,7 @@ namespace Evritra.HardwareScanPlugin.Modules
                     ContractVersion = ContractVersion,
                     Response = new ResponseData()
                     {
-                        Data = Serializer.Serialize(DoRecoverBadSectorsResponse),
+                        Data = Serializer.Serialize(doRecoverBadSectorsResponse),
                         DataType = ContractConstants.Get.DataTypeDoRecoverBadSectorsResponse
                     }
                 };
@@ -2290,7 +2289,7 @@ namespace Evritra.HardwareScanPlugin.Modules
                 return intermediateResponseFunction == null || intermediateResponseFunction.Invoke(Serializer.Serialize(brokerResponseTask));
             };
 
-            var recoverBadSectorsTask = await Task.Run((() =>
+            var recoverBadSectorsTask = await Task.Run(() =>
             {
                 try
                 {
@@ -2321,7 +2320,7 @@ namespace Evritra.HardwareScanPlugin.Modules
                 }
                 // Cancellation or an error returns null.
                 return null;
-            }));
+            });
 
             Logger.Log(Logger.LogSeverity.Information, "[end] Do-RecoverBadSectors");
             CLIRun.Instance.CurrentDiagnosticType = DiagnosticType.None;
@@ -2379,15 +2378,15 @@ namespace Evritra.HardwareScanPlugin.Modules
                         return true;
                     }
 
-                    var isNewTimeFrame = watcher.ElapsedMilliseconds - _lastElapsedMilliseconds;
-                    Logger.Log(Logger.LogSeverity.Information, "[DoRecoverBadSectors] watcher.ElapsedMilliseconds - _lastElapsedMilliseconds: " + isNewTimeFrame);
+                    var elapsedSinceLastResponse = watcher.ElapsedMilliseconds - _lastElapsedMilliseconds;
+                    Logger.Log(Logger.LogSeverity.Information, "[DoRecoverBadSectors] watcher.ElapsedMilliseconds - _lastElapsedMilliseconds: " + elapsedSinceLastResponse);
 
                     var isPercentageChanged = !(lastPercentageSent == runningBadSectorsTool.Progress);
-                    var isNewTimeFrameBool = isNewTimeFrame >= MIN_TIME_BETWEEN_RESPONSES;
+                    var isNewTimeFrame = elapsedSinceLastResponse >= MIN_TIME_BETWEEN_RESPONSES;
                     var isStateChanged = !(lastBadSectorsSuiteState == runningBadSectorsTool.State);
                     // A state change is always sent. A progress change is sent only after
                     // MIN_TIME_BETWEEN_RESPONSES has passed.
-                    var shouldSendIntermediateMessage = (isPercentageChanged && isNewTimeFrameBool) || isStateChanged;
+                    var shouldSendIntermediateMessage = (isPercentageChanged && isNewTimeFrame) || isStateChanged;
 
                     doRecoverBadSectorsResponse.Devices[currentDevice].DeviceName = runningBadSectorsTool.CurrentDeviceName;
                     doRecoverBadSectorsResponse.Devices[currentDevice].ElapsedTime = runningBadSectorsTool.TimeSpent;
@@ -2583,8 +2582,8 @@ namespace Evritra.HardwareScanPlugin.Modules
                 var contractResponse = new ContractResponse { ContractVersion = ContractVersion };
 
                 CLIRun.Instance.WaitDiagFinish();
-                var previousResults = BuildScanLog();
-                contractResponse.Response = new ResponseData() { Data = Serializer.Serialize(previousResults), DataType = ContractConstants.Get.DataTypePreviousResults };
+                var scanLog = BuildScanLog();
+                contractResponse.Response = new ResponseData() { Data = Serializer.Serialize(scanLog), DataType = ContractConstants.Get.DataTypePreviousResults };
 
                 return new BrokerResponseTask() { IsComplete = true, PercentageComplete = 100, ContractResponse = contractResponse, KeepAliveMinutes = DAYS_IN_MINUTES_7 };
             }, cancellationToken);
