@@ -52,14 +52,14 @@ namespace Evritra.HardwareScanPlugin.Modules
         private CategoryData CategoryForTestGroup(string testGroup)
         {
             string description;
-            var categoryDatas = new Dictionary<string, string>
+            var descriptions = new Dictionary<string, string>
                                 {
                                     {"extended", ExtendedDescription},
                                     {"quick", QuickDescription}
                                 };
             // The group name is matched case-insensitively after trimming. An unknown name leaves
             // Description null.
-            categoryDatas.TryGetValue(testGroup.Trim().ToLowerInvariant(), out description);
+            descriptions.TryGetValue(testGroup.Trim().ToLowerInvariant(), out description);
             return new CategoryData
                        {
                            Name = ModuleName,
@@ -117,9 +117,9 @@ namespace Evritra.HardwareScanPlugin.Modules
             var cliRun = CLIRun.Instance;
 
             // ListResources
-            var item1 = cliRun.RunListResources(categoryData.Id);
-            var filteredUptadedResources = "";
-            using (StringReader readerUpdatedResources = new StringReader(item1.Item2))
+            var listResourcesResult = cliRun.RunListResources(categoryData.Id);
+            var filteredUpdatedResources = "";
+            using (StringReader readerUpdatedResources = new StringReader(listResourcesResult.Item2))
             {
                 string lineRemoveUpdatedResources = "";
 
@@ -128,27 +128,27 @@ namespace Evritra.HardwareScanPlugin.Modules
                     // Lines containing LINEAR_READ_TEST are removed before parsing, so that test
                     // never shows up in the device list.
                     if (!lineRemoveUpdatedResources.Contains("LINEAR_READ_TEST"))
-                        filteredUptadedResources += lineRemoveUpdatedResources + Environment.NewLine;
+                        filteredUpdatedResources += lineRemoveUpdatedResources + Environment.NewLine;
                 }
 
             }
-            var updatedResources1 = new Tuple<int, string>(item1.Item1, filteredUptadedResources);
+            var filteredResourcesResult = new Tuple<int, string>(listResourcesResult.Item1, filteredUpdatedResources);
 
             // GetModuleVersion
-            var updatedResources = cliRun.RunGetModuleVersion(categoryData.Id);
+            var moduleVersionResult = cliRun.RunGetModuleVersion(categoryData.Id);
 
             // return the exit code if any LSC call failed
-            if (updatedResources1.Item1 != 0)
+            if (filteredResourcesResult.Item1 != 0)
             {
-                return Tuple.Create(updatedResources1.Item1, Serializer.Serialize(ResponseHelper.CreateFailureDataFromExitCode(updatedResources1.Item1)));
+                return Tuple.Create(filteredResourcesResult.Item1, Serializer.Serialize(ResponseHelper.CreateFailureDataFromExitCode(filteredResourcesResult.Item1)));
             }
-            if (updatedResources.Item1 != 0)
+            if (moduleVersionResult.Item1 != 0)
             {
-                return Tuple.Create(updatedResources.Item1, Serializer.Serialize(ResponseHelper.CreateFailureDataFromExitCode(updatedResources.Item1)));
+                return Tuple.Create(moduleVersionResult.Item1, Serializer.Serialize(ResponseHelper.CreateFailureDataFromExitCode(moduleVersionResult.Item1)));
             }
 
-            var lscResources = CLIParser.ParseListDevices(updatedResources1.Item2);
-            var lscModuleVersion = CLIParser.ParseGetModuleVersion(categoryData.Id, updatedResources.Item2);
+            var lscResources = CLIParser.ParseListDevices(filteredResourcesResult.Item2);
+            var lscModuleVersion = CLIParser.ParseGetModuleVersion(categoryData.Id, moduleVersionResult.Item2);
             var groups = lscResources.Select(d =>
                                         {
                                             // This replaces the device's TestList with only the
@@ -310,9 +310,9 @@ namespace Evritra.HardwareScanPlugin.Modules
                         var group = testsGroupedByGroupId.ElementAt(i);
 
                         // Callback to ICC send partial results per group
-                        Action<GroupResult> partialResponseFunction = (group1) =>
+                        Action<GroupResult> partialResponseFunction = (partialGroupResult) =>
                         {
-                            scanResponse = CreateIntermediateResponse(group1, currentLoop);
+                            scanResponse = CreateIntermediateResponse(partialGroupResult, currentLoop);
 
                             if (responseFunction != null && !responseFunction.Invoke(scanResponse))
                             {
@@ -491,8 +491,6 @@ namespace Evritra.HardwareScanPlugin.Modules
                     // This is only provisional. The final value of the out parameter is always set
                     // after the CLI run.
                     groupResultDescription = GroupResultDescription.NA;
-
-                    var returnStatement = TranslationToken.TEST_RESULT_NA;
                 }
                 // Else, when in addition to TestInformation, testRequest provided results it needs to be sent in set runAllTests arguments
                 else
@@ -839,7 +837,7 @@ namespace Evritra.HardwareScanPlugin.Modules
             return false;
         }
 
-        private void HandleTimer(Action<TestResult> partialResponseFunction, TestResult partial, long elapsedMilliseconds, string ModuleId, long lastSentElappsedMilliseconds)
+        private void HandleTimer(Action<TestResult> partialResponseFunction, TestResult partial, long elapsedMilliseconds, string moduleId, long lastSentElappsedMilliseconds)
         {
             // This is a heartbeat for long silent stretches. The timer ticks every 10 s, so with
             // the last send at 0 ms, the ticks at 10 to 40 s do nothing and the tick at 50 s
@@ -863,7 +861,7 @@ namespace Evritra.HardwareScanPlugin.Modules
 
                 _messagesPerContractRequestSent++;
 
-                Logger.Log(Logger.LogSeverity.Info, string.Format("[partial still working] Do-Scan: {0}; Test: {1}; Percentage: {2};", ModuleId, partial.Id, partial.PercentageComplete));
+                Logger.Log(Logger.LogSeverity.Info, string.Format("[partial still working] Do-Scan: {0}; Test: {1}; Percentage: {2};", moduleId, partial.Id, partial.PercentageComplete));
             }
         }
 
@@ -984,7 +982,7 @@ namespace Evritra.HardwareScanPlugin.Modules
             // For example, 3 of 8 tests executed gives 37.5, which the cast truncates to 37. The
             // value depends on _testsExecuted and _testCount being set for the current scan in
             // ApplyDoScan.
-            float percentProgress = 100f * ((float)_testsExecuted / (float)_testCount);
+            float percentProgress = 100f * ((float)_testsExecuted / _testCount);
             Logger.Log(Logger.LogSeverity.Info, string.Format("Do-Scan Percent Completed: {0} TestCount {1} executed {2}", percentProgress, _testCount, _testsExecuted));
             return (int)(percentProgress);
         }
@@ -1147,7 +1145,7 @@ namespace Evritra.HardwareScanPlugin.Modules
                     if (CLIRun.Instance.IsDiagRunning)
                     {
                         // Self Test Already Running
-                        contractResponse.FailureData = ResponseHelper.CreateFailureDataFromExitCode(4);
+                        contractResponse.FailureData = ResponseHelper.CreateFailureDataFromExitCode((int)HardwareScanExitCode.AnotherInstanceIsRunning);
                     }
                     else
                     {
