@@ -26,7 +26,7 @@ namespace Evritra.HardwareScanPlugin
     {
         string ContractName { get; }
 
-        Task<BrokerResponseTask> GetItemsToScan(Modern.ImController.ImClient.Models.ContractRequest request, Func<string, bool> intermediateResponseFunction, CancellationToken cancellationToken);
+        Task<BrokerResponseTask> GetItemsToScan(ContractRequest request, Func<string, bool> intermediateResponseFunction, CancellationToken cancellationToken);
 
         Task<BrokerResponseTask> GetPreScanInformation(ContractRequest request, Func<string, bool> intermediateResponseFunction, CancellationToken cancellationToken);
 

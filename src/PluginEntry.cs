@@ -18,7 +18,7 @@ namespace Evritra.HardwareScanPlugin
     /// </summary>
     public class PluginEntry : IPlugin
     {
-        private readonly PluginEntryWrapper _plugrinWrapper;
+        private readonly PluginEntryWrapper _pluginWrapper;
         private readonly CommandMapper _commandMapper = new CommandMapper();
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace Evritra.HardwareScanPlugin
 
                 // Each legacy module answers only three commands (items to scan, pre-scan
                 // information, scan), each under its own contract name.
-                var LegacyModules = new List<IHardwareScanResponder>
+                var legacyModules = new List<IHardwareScanResponder>
                 {
                     new LegacyCPUModule(),
                     new LegacyMemoryModule(),
@@ -53,7 +53,7 @@ namespace Evritra.HardwareScanPlugin
                     new LegacyWirelessModule()
                 };
 
-                foreach (var legacyModule in LegacyModules)
+                foreach (var legacyModule in legacyModules)
                 {
                     // The cast means every entry in this list must derive from LegacyBaseModule.
                     // Otherwise it throws, and the outer catch stops all later registrations,
@@ -97,7 +97,7 @@ namespace Evritra.HardwareScanPlugin
                 _commandMapper.RegisterRequestCommandHandler(modernModule.ContractName, ContractConstants.Get.CommandNameEditScheduledScan, modernModule.EditScheduledScan);
 
                 // Built only after every handler is registered, from the same mapper.
-                _plugrinWrapper = new PluginEntryWrapper(_commandMapper);
+                _pluginWrapper = new PluginEntryWrapper(_commandMapper);
                 #endregion Modern
             }
             catch (Exception ex)
@@ -111,7 +111,7 @@ namespace Evritra.HardwareScanPlugin
         /// </summary>
         public string HandleEvent(string eventReaction)
         {
-            return _plugrinWrapper.HandleEvent(eventReaction);
+            return _pluginWrapper.HandleEvent(eventReaction);
         }
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace Evritra.HardwareScanPlugin
             Logger.Log(Logger.LogSeverity.Debug, "Received " + contractRequestXml);
             try
             {
-                var response = _plugrinWrapper.HandleAppRequest(contractRequestXml, responseFunction, cancelEvent);
+                var response = _pluginWrapper.HandleAppRequest(contractRequestXml, responseFunction, cancelEvent);
                 Logger.Log(Logger.LogSeverity.Debug, "[HANDLE_APP_REQUEST] Result: " + response);
                 return response;
             }
@@ -214,7 +214,7 @@ namespace Evritra.HardwareScanPlugin
         /// </summary>
         public static string InternalExceptionResponse(Exception ex)
         {
-            var sb = new FailureData()
+            var failureData = new FailureData()
             {
                 ResultDescription = string.Format("\n\r<message>{0}</message>\n\r",
                     ex.Message)
@@ -222,7 +222,7 @@ namespace Evritra.HardwareScanPlugin
 
             var contractResponse = new ContractResponse
             {
-                FailureData = sb
+                FailureData = failureData
             };
 
             return Serializer.Serialize(new BrokerResponseTask()

@@ -25,9 +25,9 @@ namespace Evritra.HardwareScanPlugin.Services
         {
             string mutexName = "NSIU-" + Guid.NewGuid();
             mutex = new Mutex(true, mutexName);
-            string pluginDirectoy = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string pluginDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             process = new ProcessAsLoggedUser();
-            process.StartInfo.FileName = Path.Combine(pluginDirectoy, "NotifySystemInUse.exe");
+            process.StartInfo.FileName = Path.Combine(pluginDirectory, "NotifySystemInUse.exe");
             process.StartInfo.Arguments = mutexName;
             process.StartInfo.CreateNoWindow = true;
             process.CheckEvritraSignature();
